@@ -1,0 +1,7 @@
+namespace XPlan
+{
+  public interface IDbEntity
+  {
+    int Id { get; set; }
+  }
+}
