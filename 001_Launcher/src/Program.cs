@@ -17,13 +17,10 @@ namespace Launcher
                 Thread.Sleep(parameters.Delay);
 
                 int waitCounter = 0;
-                // Only the presence of an await value matters. Its text is not used.
+                // Waits while a process named by the await value (such as XPlan) still runs.
                 if (!String.IsNullOrEmpty(parameters.Await))
                 {
-                    String processName = Process.GetCurrentProcess().ProcessName;
-                    // The count includes this process, so more than one means another copy is
-                    // still running.
-                    while (Process.GetProcessesByName(processName).Length > 1)
+                    while (Process.GetProcessesByName(parameters.Await).Length > 0)
                     {
                         Thread.Sleep(100);
                         waitCounter++;
