@@ -4,11 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using XPlan.Utility;
 using System.Diagnostics;
 using System.Reflection;
 
-using Main = XPlan.Core;
 
 namespace XPlan
 {

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Interop;
 using XPlan.Entities;
 using XPlan.Net;
-using XPlan.Views;
 
 namespace XPlan
 {

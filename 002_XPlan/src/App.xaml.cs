@@ -15,7 +15,7 @@ namespace XPlan
     /// </summary>
     public partial class App : Application
     {
-        public static Framework.License.LicenseGroup allowedGroups = Framework.License.LicenseGroup.All;
+        public static License.LicenseGroup allowedGroups = License.LicenseGroup.All;
         protected bool alreadyRunning;
 
         public static CommandLineParameters CommandLineArgs = new CommandLineParameters();
@@ -39,7 +39,7 @@ namespace XPlan
                 if (TryNumber >= 10)
                 {
                     CloseSplash();
-                    Main.Prompt.ShowWarning("XPlan is already running.");
+                    XPlan.Main.Prompt.ShowWarning("XPlan is already running.");
                     Close();
                     return;
                 }
@@ -50,12 +50,12 @@ namespace XPlan
             // The splash comes back afterwards while startup is still running.
             Notifications.Notifying += new EventHandler(Notifications_Notifying);
             Notifications.Notified += new EventHandler(Notifications_Notified);
-            Main.Prompt.Notifying += new EventHandler(Notifications_Notifying);
-            Main.Prompt.Notified += new EventHandler(Notifications_Notified);
+            XPlan.Main.Prompt.Notifying += new EventHandler(Notifications_Notifying);
+            XPlan.Main.Prompt.Notified += new EventHandler(Notifications_Notified);
 
             CommandLineArgs.Init();
 
-            Main.IsSequenceConfigAvailable = CommandLineArgs.Lab;
+            XPlan.Main.IsSequenceConfigAvailable = CommandLineArgs.Lab;
 
             AllowSplash();
 
@@ -65,20 +65,20 @@ namespace XPlan
             {
                 AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 
-                if (!Main.Init())
+                if (!XPlan.Main.Init())
                 {
                     Close();
                     return;
                 }
 
                 var main = new MainWindow();
-                Main.Log.LogStep(LogLevel.Debug, "Main window created.");
+                XPlan.Main.Log.LogStep(LogLevel.Debug, "Main window created.");
 
                 // finish inicialization
                 initialized = true;
-                Main.Log.LogStep(LogLevel.Debug, "Closing splash...");
+                XPlan.Main.Log.LogStep(LogLevel.Debug, "Closing splash...");
                 CloseSplash();
-                Main.Log.LogStep(LogLevel.Debug, "Showing main dialog...");
+                XPlan.Main.Log.LogStep(LogLevel.Debug, "Showing main dialog...");
                 // Blocks until the main window closes. The finally block then shuts the
                 // application down.
                 main.ShowDialog();
@@ -91,12 +91,12 @@ namespace XPlan
             catch (Exception ex)
             {
                 // The log may not exist if startup failed before it was created.
-                if (Main.Log != null)
+                if (XPlan.Main.Log != null)
                 {
-                    Main.Log.LogCriticalException(ex);
+                    XPlan.Main.Log.LogCriticalException(ex);
                 }
                 CloseSplash();
-                Main.Prompt.ShowError(ex);
+                XPlan.Main.Prompt.ShowError(ex);
             }
             finally
             {
@@ -106,8 +106,8 @@ namespace XPlan
         }
         private void Close()
         {
-            Main.Close();
-            if (Main.Log != null) Main.Log.Log(LogType.Info, 102, LogLevel.Tech, "XPlan closed.");
+            XPlan.Main.Close();
+            if (XPlan.Main.Log != null) XPlan.Main.Log.Log(LogType.Info, 102, LogLevel.Tech, "XPlan closed.");
             CloseSplash();
             Dispatcher.InvokeShutdown();
             Shutdown();
@@ -168,15 +168,15 @@ namespace XPlan
         }
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            if (Main.Log != null)
+            if (XPlan.Main.Log != null)
             {
                 Exception ex = e.ExceptionObject as Exception;
-                if (Main.Log != null)
+                if (XPlan.Main.Log != null)
                 {
-                    Main.Log.LogCriticalException(ex);
+                    XPlan.Main.Log.LogCriticalException(ex);
                 }
             }
-            Main.Prompt.ShowError((Exception)e.ExceptionObject);
+            XPlan.Main.Prompt.ShowError((Exception)e.ExceptionObject);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace XPlan
         {
             foreach (XWorkItem recurringOccurrence in Main.Db.WorkItems.Where(t => t.RecurrencePattern != null))
             {
-                if (recurringOccurrence.StateTypeId != (int)TaskStateType.Finished && recurringOccurrence.IsRecurrent && recurringOccurrence.IsDoableOccurrence)
+                if (recurringOccurrence.StateTypeId != (int)WorkItemStateType.Closed && recurringOccurrence.IsRecurrent && recurringOccurrence.IsDoableOccurrence)
                 {
                     // Compared by date only, so a task starting today is processed.
                     if (recurringOccurrence.StartDate.HasValue && recurringOccurrence.StartDate.Value.Date > DateTime.Now.Date)

@@ -1,5 +1,4 @@
 using System;
-using XPlan.Common;
 using XPlan.Cryptography;
 
 namespace XPlan

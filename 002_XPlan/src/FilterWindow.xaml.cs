@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using XPlan.Filters;
-using XPlan.Utility;
 
 namespace XPlan
 {

@@ -8,12 +8,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using XPlan.Common;
+using Common;
 using XPlan.Entities;
-using XPlan.Framework;
-using XPlan.Queries;
+using Framework;
 using XPlan.Filters;
-using XPlan.Forms;
 using XPlan.Logic;
 
 namespace XPlan
@@ -1013,7 +1011,7 @@ namespace XPlan
                           // Skip works also with unlimited recurrences as long as
                           // the occurrence count is tracked.
                           if (!t.IsDoableOccurrence ||
-                              (!t.TotalOccurrences.HasValue && StoreSettings.OccurrenceCountTracking == OccurrenceCountTracking.Off))
+                              (!t.TotalOccurrences.HasValue && StoreSettings.OccurrenceCountTracking == OccurrenceCountTrackingMode.OnTotalOccurrences))
                           {
                               menuItem.Visibility = Visibility.Collapsed;
                           }
@@ -1608,7 +1606,7 @@ namespace XPlan
 
               // A width of 0 pixels hides the row header column for swimlanes. Otherwise the
               // column sizes to its headers.
-              generalPanel.ColumnDefinitions[0].Width = new GridLength(0.0, (RowGrouping == ViewGrouping.Swimlane) ? GridUnitType.Pixel : GridUnitType.Auto);
+              generalPanel.ColumnDefinitions[0].Width = new GridLength(0.0, (RowGrouping == ViewGrouping.None) ? GridUnitType.Pixel : GridUnitType.Auto);
 
               var rowKeys = q.GetRowKeys();
               var rowNames = q.GetRowNames();
@@ -1722,7 +1720,7 @@ namespace XPlan
       private void RefreshRowLayout(int index = -1)
       {
           // Swimlane rows are not resized here.
-          if (RowGrouping == ViewGrouping.Swimlane)
+          if (RowGrouping == ViewGrouping.None)
           {
               return; //Not needed for swimlanes...
           }
@@ -1832,8 +1830,8 @@ namespace XPlan
 
           // The initial limit and the later increment use the same grouping test as
           // NewColumn_LoadMore.
-          slice.MaxVisibleItems = (RowGrouping == ViewGrouping.Swimlane ? KanbanBoard.defaultCardsPerSlice : KanbanBoard.defaultCardsPerSliceOnSwimlane);
-          slice.MaxIncrement = (RowGrouping == ViewGrouping.Swimlane ? KanbanBoard.cardsPerSliceIncrement : KanbanBoard.cardsPerSliceIncrementOnSwimlane);
+          slice.MaxVisibleItems = (RowGrouping == ViewGrouping.None ? KanbanBoard.defaultCardsPerSlice : KanbanBoard.defaultCardsPerSliceOnSwimlane);
+          slice.MaxIncrement = (RowGrouping == ViewGrouping.None ? KanbanBoard.cardsPerSliceIncrement : KanbanBoard.cardsPerSliceIncrementOnSwimlane);
           int count = 0;
           int invisible = 0;
           foreach (XWorkItem t in items)
@@ -2031,7 +2029,7 @@ namespace XPlan
               // Example: with swimlane rows, a slice starts at 20 cards and each load more adds
               // 50. Other groupings start at 10 and add 20. SmartRefresh then appends the extra
               // cards, because sliceIndex is below the new limit.
-              slice.MaxVisibleItems += (RowGrouping == ViewGrouping.Swimlane ? KanbanBoard.cardsPerSliceIncrement : KanbanBoard.cardsPerSliceIncrementOnSwimlane);
+              slice.MaxVisibleItems += (RowGrouping == ViewGrouping.None ? KanbanBoard.cardsPerSliceIncrement : KanbanBoard.cardsPerSliceIncrementOnSwimlane);
               SmartRefresh();
           }
           catch (Exception ex)

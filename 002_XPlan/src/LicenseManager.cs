@@ -5,7 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 
-using XPlan.License;
+using License;
 
 namespace XPlan
 {
@@ -73,7 +73,7 @@ namespace XPlan
         /// </summary>
         public void CheckKey(LicenseKey key, bool ignorePrivateID)
         {
-            if (key.Product != LicenseProduct.Client && key.Product != LicenseProduct.ClientPersonal)
+            if (key.Product != (byte)LicenseProduct.XPlan1 && key.Product != (byte)LicenseProduct.XPlan2)
             {
                 Main.Log.Log(Framework.LogType.Error, 3003, Framework.LogLevel.Debug, "Invalid license.");
                 throw new ArgumentOutOfRangeException("Invalid license.");
@@ -130,7 +130,7 @@ namespace XPlan
             byte[] p1Bytes = Encoding.ASCII.GetBytes(p1.PadRight(10).Substring(0, 10));
             byte[] p2Bytes = Encoding.ASCII.GetBytes(p2.PadRight(10).Substring(0, 10));
 
-            return XPlan.Common.Common.Xor(XPlan.Common.Common.ToBoolArray(p1Bytes), XPlan.Common.Common.ToBoolArray(p2Bytes));
+            return Common.Common.Xor(Common.Common.ToBoolArray(p1Bytes), Common.Common.ToBoolArray(p2Bytes));
         }
 
         public UpgradeFilter GetUpgradeFilter()

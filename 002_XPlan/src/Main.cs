@@ -5,7 +5,6 @@ using Framework;
 using License;
 using XPlan.Cryptography;
 using XPlan.Properties;
-using XPlan.XSync.Client;
 
 namespace XPlan {
     class Main {

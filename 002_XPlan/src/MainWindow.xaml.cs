@@ -8,11 +8,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using Common;
-using Framework.Data;
 using Framework;
-using XPlan.Data;
 using XPlan.Filters;
-using XPlan.Resources;
 
 namespace XPlan
 {
@@ -1260,7 +1257,7 @@ namespace XPlan
 			// filter.
 			if(filter==null)
 			{
-				filter=new EqualFilter(FilterField.Find);
+				filter=new EqualFilter(FilterField.Find, null);
 			}
 			form.SetFilter(filter);
 			form.IsApply=true;

@@ -64,9 +64,9 @@ namespace XPlan
         private void DispatcherThread()
         {
             Xpenv1Header txHeader = new Xpenv1Header();
-            txHeader.SenderRole = Xpenv1Header.RoleServer;
+            txHeader.SenderRole = (byte)Xpenv1Roles.Server;
             txHeader.SenderId = StoreSettings.InstanceIdCache;
-            txHeader.RecipientRole = Xpenv1Header.RoleClient;
+            txHeader.RecipientRole = (byte)Xpenv1Roles.Client;
             txHeader.RecipientId = 0;
 
             Xpenv1Header rxHeader = new Xpenv1Header();
@@ -126,7 +126,7 @@ namespace XPlan
                             // An unknown client gets PairingMissing so it can tell a pairing
                             // problem from a corrupt packet.
                             NackCodes nackCode;
-                            if (ex.ErrorCode == CryptoErrorCodes.UnknownClient)
+                            if (ex.ErrorCode == CryptoErrors.KeyMissing)
                                 nackCode = NackCodes.PairingMissing;
                             else
                                 nackCode = NackCodes.InvalidFormat;

@@ -1,11 +1,9 @@
-using Common.Controls;
 using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CommonSave;
 
 namespace XPlan
 {

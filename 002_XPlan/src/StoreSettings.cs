@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using XPlan.Cryptography;
-using XPlan.Models;
 
 namespace XPlan
 {

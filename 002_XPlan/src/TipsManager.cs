@@ -37,7 +37,7 @@ namespace XPlan
         count++;
         LocalSettings.SetTipLast(tip, DateTime.Now);
 
-        if (result == TipWindowResult.Later)
+        if (result == TipWindowResult.RemindMeLater)
         {
           LocalSettings.SetTipStatus(tip, TipStatus.Later);
         }

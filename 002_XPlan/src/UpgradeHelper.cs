@@ -37,8 +37,8 @@ namespace XPlan
             // At first we get the element with the highest version number matching all the filters.
             foreach (Release release in releases)
             {
-                // We will skip dev releases. 
-                if (release.UpgradePriority > UpgradePriority.Dev && ((filter.Group & release.Access) > 0))
+                // Releases with no priority are skipped.
+                if (release.UpgradePriority > UpgradePriority.None && ((filter.Group & release.Access) > 0))
                 {
 
                     Release currentRelease = null;

@@ -24,7 +24,7 @@ namespace XPlan
         /// still offered.
         /// </summary>
         private Filters.UnaryFilter originalFilter = null;
-        private FilterField prevField = FilterField.Undefined;
+        private FilterField prevField = FilterField.Find;
         private VirtualOperator prevOperator;
         private object prevValue = null;
 
@@ -119,7 +119,7 @@ namespace XPlan
             }
             else
             {
-                if (fieldType.Field == FilterField.Undefined)
+                if (fieldType.Field == FilterField.Find)
                 {
                     // Special, search string
                     filter = new EqualFilter(fieldType.Field, null);
@@ -253,7 +253,7 @@ namespace XPlan
             fieldBox.Items.Add(new ListItem(new XPlan.Filters.FindFilterFieldType(), "- generic search -"));
             foreach (FilterFieldType type in types)
             {
-                if (type.Field != FilterField.Undefined)
+                if (type.Field != FilterField.Find)
                 {
                     // Fields hidden from users are still listed when they are the current field,
                     // so that a loaded filter on such a field can be shown.
@@ -619,7 +619,7 @@ namespace XPlan
             {
                 return null;
             }
-            else if (fieldType.Field == FilterField.Undefined)
+            else if (fieldType.Field == FilterField.Find)
             {
                 return VirtualOperator.Equal;
             }
@@ -738,9 +738,9 @@ namespace XPlan
                 RefreshOperatorBox();
                 // For other fields, RefreshOperatorBox changes the operator selection, which
                 // raises operatorBox_SelectionChanged and rebuilds the value editor there. The
-                // Undefined field hides the operator box, so no such event comes and the value
+                // Find field hides the operator box, so no such event comes and the value
                 // editor is rebuilt here.
-                if ((FilterField)this.prevField == Filters.FilterField.Undefined)
+                if ((FilterField)this.prevField == Filters.FilterField.Find)
                 {
                     RefreshValueBox();
                 }

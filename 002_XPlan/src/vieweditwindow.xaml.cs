@@ -65,7 +65,7 @@ namespace XPlan
             // Need is offered when a need field is configured. It is also offered when a stored
             // view already groups by it, so that view keeps its selection after the setting is
             // turned off.
-            if (StoreSettings.NeedField != NeedField.None ||
+            if (StoreSettings.NeedField != PriorityFieldMode.None ||
                 (item.Id > 0 && item.RowGrouping == ViewGrouping.Need))
             {
                 rowGroupingBox.Items.Add(new ListItem(ViewGrouping.Need, "Need"));

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Data.Entity;
 using System.Xml.Linq;
 using XPlan.Filters;
-using XPlan.Models;
 
 namespace XPlan
 {

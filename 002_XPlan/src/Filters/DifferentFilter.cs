@@ -1,10 +1,7 @@
 using System;
 using System.Linq;
-using XPlan.Interfaces;
 using XPlan.Logic;
 using System.Windows;
-using XPlan.Common;
-using XPlan.Views;
 using XPlan.Entities;
 
 namespace XPlan.Filters

@@ -1,10 +1,7 @@
 using System;
 using System.Linq;
-using XPlan.Interfaces;
 using XPlan.Logic;
 using System.Windows;
-using XPlan.Common;
-using XPlan.Views;
 using XPlan.Entities;
 
 namespace XPlan.Filters
@@ -53,7 +50,7 @@ namespace XPlan.Filters
                 return Common.Common.Contains((string)t.Title, (string)Value, StringComparison.CurrentCultureIgnoreCase) ||
                     Common.Common.Contains((string)t.Code, (string)Value, StringComparison.CurrentCultureIgnoreCase) ||
                     Common.Common.Contains((string)t.ExternalCode, (string)Value, StringComparison.CurrentCultureIgnoreCase) ||
-                    Common.Common.Contains((string)t.TagNames, (string)Value, StringComparison.CurrentCultureIgnoreCase);
+                    Common.Common.Contains(t.TagNames, (string)Value, StringComparison.CurrentCultureIgnoreCase);
 
             else if (Field == FilterField.Title)
                 return Common.Common.Contains((string)t.Title, (string)Value, StringComparison.CurrentCultureIgnoreCase);

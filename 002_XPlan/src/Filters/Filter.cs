@@ -1,4 +1,3 @@
-using XPlan.Interfaces;
 using XPlan.Entities;
 
 namespace XPlan.Filters

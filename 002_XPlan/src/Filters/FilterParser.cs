@@ -1,5 +1,4 @@
 using System;
-using XPlan.Common;
 using XPlan.Entities;
 using XPlan.Logic;
 

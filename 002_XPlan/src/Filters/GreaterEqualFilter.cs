@@ -1,8 +1,7 @@
 using System;
 using XPlan.Logic;
-using XPlan.Common;
+using Common;
 using XPlan.Entities;
-using XPlan.Commands;
 
 namespace XPlan.Filters
 {

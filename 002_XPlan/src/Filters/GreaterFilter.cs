@@ -120,7 +120,7 @@ namespace XPlan.Filters
             else if (this.Field == FilterField.EditDate) {
                 return DoesDateTimeMatch((DateTime?)t.RecordEditDate.Date);
             }
-            // Any field not handled above, such as FilterField.None, throws rather than matching
+            // Any field not handled above, such as FilterField.Find, throws rather than matching
             // silently.
             throw new NotSupportedException("Invalid filter syntax.");
         }

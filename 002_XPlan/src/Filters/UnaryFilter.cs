@@ -70,8 +70,8 @@ namespace XPlan.Filters
                 v = ((FilterConstValue)this.Value).ToString().ToLower();
             else
                 throw new System.InvalidOperationException("Invalid type of filter value.");
-            // With FilterField.None only the value is printed, with no field name or operator.
-            if (Field == FilterField.None)
+            // With FilterField.Find only the value is printed, with no field name or operator.
+            if (Field == FilterField.Find)
                 s = v;
             else
                 s = Field.ToString().ToLower() + operand + v;

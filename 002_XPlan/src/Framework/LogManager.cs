@@ -72,9 +72,9 @@ namespace Framework
             string line = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.ff");
             line += " " + id.ToString().PadLeft(4, '0');
 
-            if (level <= LogLevel.Minimal)
+            if (level <= LogLevel.Essential)
                 line += "  ";
-            else if (level <= LogLevel.Advanced)
+            else if (level <= LogLevel.Service)
                 line += "    ";
             else
                 line += "      ";

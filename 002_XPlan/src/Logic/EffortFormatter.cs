@@ -1,5 +1,5 @@
 using System;
-using XPlan.Common;
+using Common;
 
 namespace XPlan.Logic
 {

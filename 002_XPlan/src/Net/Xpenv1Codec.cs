@@ -77,7 +77,7 @@ namespace XPlan.Net
                 messageBytes = Common.Common.Concat(xpcom1cTagBytes, helper.EncryptToXpc1b(message, 1));
             else if (dataType == XpenvDataType.Xpcom1c_Xpc2b)
                 messageBytes = Common.Common.Concat(xpcom1cTagBytes, helper.EncryptToXpc2b(message, 2, 2));
-            else if (dataType == XpenvDataType.Xpcom1_PlainJson)
+            else if (dataType == XpenvDataType.Xpcom1)
                 messageBytes = Encoding.ASCII.GetBytes("xpcom-1:" + message);
             else
                 throw new NackException(NackCodes.InvalidFormat);
