@@ -48,6 +48,9 @@ namespace XPlan {
 			// Once Working, EnsureEngine returns at once on later calls.
 			LocalSettings.DbConnectionStatus = DbConnectionStatus.Working;
 
+			// Adds the columns the model maps (ExternalCode, the link ids) to an older database.
+			Upgrade((SqlConnection)Db.Database.Connection);
+
 			// Reading every table here makes any mapping or schema error surface during Init
 			// rather than later, and leaves all rows tracked by the context.
 			Db.Settings.ToList();
