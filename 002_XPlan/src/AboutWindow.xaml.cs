@@ -35,7 +35,7 @@ namespace XPlan
 		protected void RefreshLicenseInfo()
 		{
 			bool invalidLicense = false;
-			if ((App.allowedGroups | Main.License.GetGroup()) == 0)
+			if ((App.allowedGroups & Main.License.GetGroup()) == 0)
 			{
 				invalidLicense = true;
 			}
@@ -82,7 +82,7 @@ namespace XPlan
 			}
 
 			licenseStateBox.Text = licenseState;
-			if (Main.License.IsWriteExpired() || (App.allowedGroups | Main.License.GetGroup()) == 0)
+			if (Main.License.IsWriteExpired() || (App.allowedGroups & Main.License.GetGroup()) == 0)
 			{
 				licenseStateBox.Foreground = new SolidColorBrush(Colors.Red);
 			}
@@ -231,7 +231,7 @@ namespace XPlan
 		{
 			try
 			{
-				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri));
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
 				e.Handled = true;
 			}
 			catch(Exception ex)
@@ -244,7 +244,7 @@ namespace XPlan
 		{
 			try
 			{
-				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri));
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
 				e.Handled = true;
 			}
 			catch (Exception ex)
@@ -257,7 +257,7 @@ namespace XPlan
 		{
 			try
 			{
-				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri));
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
 				e.Handled = true;
 			}
 			catch (Exception ex)

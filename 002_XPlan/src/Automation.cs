@@ -41,7 +41,7 @@ namespace XPlan
 
                     // Saved for each item, so a failure on a later task keeps the records already
                     // written.
-                    StoreSettings.SetRecurrenceGoneActiveDate(recurringOccurrence.Id, DateTime.Now.Date);
+                    StoreSettings.SetRecurrenceGoneActiveDate(recurringOccurrence.Id, recurringOccurrence.RecurrenceReferenceDate.Value);
                     StoreSettings.SaveChanges();
                 }
             }

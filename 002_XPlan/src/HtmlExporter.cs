@@ -46,6 +46,7 @@ namespace XPlan
             xmlFormat.NewLineHandling = NewLineHandling.Entitize;
             XmlWriter xmlWriter = XmlWriter.Create(path, xmlFormat);
             transform.Transform(tempPath, xmlWriter);
+            xmlWriter.Close();
 
             // The temporary file is removed only after the transform has read it.
             File.Delete(tempPath);

@@ -481,6 +481,7 @@ namespace XPlan
             StoreSettings.StateIdOnPendingOccurrence = this.GetPendingOccurrenceStateId();
             StoreSettings.StateIdOnActiveOccurrence = this.GetActiveOccurrenceStateId();
             StoreSettings.StateIdOnClosedRecurrence = this.GetClosedRecurrenceStateId();
+            StoreSettings.OccurrenceCountTracking = this.occurrenceCountTrackingBox.IsChecked.Value ? OccurrenceCountTrackingMode.Always : OccurrenceCountTrackingMode.OnTotalOccurrences;
             // Each combo box is given a selection in the constructor, so these casts always find a
             // ListItem.
             StoreSettings.ExternalCodeField = (OptionalFieldMode)((ListItem)this.externalCodeBox.SelectedValue).Value;
@@ -537,15 +538,15 @@ namespace XPlan
             {
                 // open save dialog
                 Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
-                dialog.DefaultExt = ".mdf";
+                dialog.DefaultExt = ".db";
                 dialog.FileName = Main.GetDatabaseFileName();
                 dialog.Title = "Select destination";
                 dialog.CheckFileExists = false;
                 dialog.CheckPathExists = true;
                 dialog.OverwritePrompt = false;
                 dialog.AddExtension = true;
-                dialog.DefaultExt = ".mdf";
-                dialog.Filter = "XPlan database|*.mdf";
+                dialog.DefaultExt = ".db";
+                dialog.Filter = "XPlan database|*.db";
                 bool? result = dialog.ShowDialog();
                 if (result.HasValue && result.Value)
                 {

@@ -262,7 +262,7 @@ namespace XPlan
       {
         WindowStyle = ProcessWindowStyle.Normal,
         FileName = Path.Combine(IOHelper.GetAppDirectory(), "launch.exe"),
-        Arguments = "/path:" + LocalSettings.UpgradePath + " /await:XPlan"
+        Arguments = "/path:\"" + LocalSettings.UpgradePath + "\" /await:XPlan"
       });
 
       LocalSettings.UpgradeStatus = UpgradeStatus.Check;

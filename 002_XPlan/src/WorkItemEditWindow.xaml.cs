@@ -1261,8 +1261,8 @@ namespace XPlan
 			}
 			else if ((recurrenceType == Logic.RecurrenceType.Weekly))
 			{
-				Logic.DailyRecurrencePattern weeklyPattern;
-				weeklyPattern = new Logic.DailyRecurrencePattern();
+				Logic.WeeklyRecurrencePattern weeklyPattern;
+				weeklyPattern = new Logic.WeeklyRecurrencePattern();
 				weeklyPattern.Monday = (this.occurrenceOnMonday.IsChecked == true);
 				weeklyPattern.Tuesday = (this.occurrenceOnTuesday.IsChecked == true);
 				weeklyPattern.Wednesday = (this.occurrenceOnWednesday.IsChecked == true);

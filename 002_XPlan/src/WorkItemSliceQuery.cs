@@ -191,35 +191,35 @@ namespace XPlan {
 					if (columnIndex == 0) {
 						// do not display empty rows
 						if (rowKey == null) {
-							if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Importance == null).Select(tt => tt.Id).Count() == 0)
+							if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.ImportanceTicks == null).Select(tt => tt.Id).Count() == 0)
 								rowIndexesToSkip.Add(rowIndex);
-						} else if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Importance != null && tt.Importance.Value >= (int) rowKey && tt.Importance.Value < (int) rowKey + 1).Select(tt => tt.Id).Count() == 0)
+						} else if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.ImportanceTicks != null && tt.ImportanceTicks.Value >= (int) rowKey * 10 && tt.ImportanceTicks.Value < ((int) rowKey + 1) * 10).Select(tt => tt.Id).Count() == 0)
 							rowIndexesToSkip.Add(rowIndex);
 					}
 
 					if (!rowIndexesToSkip.Contains(rowIndex) && !columnIndexesToSkip.Contains(columnIndex)) {
 						if (rowKey == null) {
-							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Importance == null);
+							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.ImportanceTicks == null);
 						} else {
 							// Key 3 matches values from 3 up to, but not including, 4.
-							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Importance != null && tt.Importance.Value >= (int) rowKey && tt.Importance.Value < (int) rowKey + 1);
+							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.ImportanceTicks != null && tt.ImportanceTicks.Value >= (int) rowKey * 10 && tt.ImportanceTicks.Value < ((int) rowKey + 1) * 10);
 						}
 					}
 				} else if (rowGrouping == ViewGrouping.Urgency) {
 					if (columnIndex == 0) {
 						// do not display empty rows
 						if (rowKey == null) {
-							if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Urgency == null).Select(tt => tt.Id).Count() == 0)
+							if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.UrgencyTicks == null).Select(tt => tt.Id).Count() == 0)
 								rowIndexesToSkip.Add(rowIndex);
-						} else if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Urgency != null && tt.Urgency.Value >= (int) rowKey && tt.Urgency.Value < (int) rowKey + 1).Select(tt => tt.Id).Count() == 0)
+						} else if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.UrgencyTicks != null && tt.UrgencyTicks.Value >= (int) rowKey * 10 && tt.UrgencyTicks.Value < ((int) rowKey + 1) * 10).Select(tt => tt.Id).Count() == 0)
 							rowIndexesToSkip.Add(rowIndex);
 					}
 
 					if (!rowIndexesToSkip.Contains(rowIndex) && !columnIndexesToSkip.Contains(columnIndex)) {
 						if (rowKey == null) {
-							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Urgency == null);
+							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.UrgencyTicks == null);
 						} else {
-							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Urgency != null && tt.Urgency.Value >= (int) rowKey && tt.Urgency.Value < (int) rowKey + 1);
+							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.UrgencyTicks != null && tt.UrgencyTicks.Value >= (int) rowKey * 10 && tt.UrgencyTicks.Value < ((int) rowKey + 1) * 10);
 						}
 					}
 				} else if (rowGrouping == ViewGrouping.Need) {
@@ -227,17 +227,17 @@ namespace XPlan {
 					if (columnIndex == 0) {
 						// do not display empty rows
 						if (rowKey == null) {
-							if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Need == null).Select(tt => tt.Id).Count() == 0)
+							if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.NeedTicks == null).Select(tt => tt.Id).Count() == 0)
 								rowIndexesToSkip.Add(rowIndex);
-						} else if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Need != null && tt.Need.Value >= (int) rowKey && tt.Need.Value < (int) rowKey + 1).Select(tt => tt.Id).Count() == 0)
+						} else if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.NeedTicks != null && tt.NeedTicks.Value >= (int) rowKey * 10 && tt.NeedTicks.Value < ((int) rowKey + 1) * 10).Select(tt => tt.Id).Count() == 0)
 							rowIndexesToSkip.Add(rowIndex);
 					}
 
 					if (!rowIndexesToSkip.Contains(rowIndex) && !columnIndexesToSkip.Contains(columnIndex)) {
 						if (rowKey == null) {
-							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Need == null);
+							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.NeedTicks == null);
 						} else {
-							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.Need != null && tt.Need.Value >= (int) rowKey && tt.Need.Value < (int) rowKey + 1);
+							items = Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.NeedTicks != null && tt.NeedTicks.Value >= (int) rowKey * 10 && tt.NeedTicks.Value < ((int) rowKey + 1) * 10);
 						}
 					}
 				} else if (rowGrouping == ViewGrouping.Priority) {

@@ -46,7 +46,7 @@ namespace XPlan
                 return;
 
             e.Cancel = true;
-            System.Diagnostics.Process.Start(e.Uri.ToString());
+            System.Diagnostics.Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
         }
 
         private void browser_Navigated(object sender, NavigationEventArgs e)

@@ -135,9 +135,9 @@ namespace XPlan.Filters
             else if (Field == FilterField.DailyWindowEnd)    // dailywindowend
                 return false;
             else if (Field == FilterField.EffortMin)     // effortmin
-                return Logic.Effort.AreEqual(t.EffortMin.Value, ValueToNullableEffort());
+                return Logic.Effort.AreEqual(t.EffortMin, ValueToNullableEffort());
             else if (Field == FilterField.EffortMax)     // effortmax
-                return Logic.Effort.AreEqual(t.EffortMax.Value, ValueToNullableEffort());
+                return Logic.Effort.AreEqual(t.EffortMax, ValueToNullableEffort());
             else if (Field == FilterField.Effort)     // effort
             {
                 // With no effort at all, the item matches only a null value. Otherwise null never
