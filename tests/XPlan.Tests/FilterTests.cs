@@ -7,7 +7,8 @@ namespace XPlan.Tests
 {
     /// <summary>
     /// FilterParser finds its field types by reflecting over every type of the planner, windows
-    /// included, so it cannot run without WPF; these filters are built as the parser builds them.
+    /// included, so beyond its syntax checks it cannot run without WPF; these filters are built as
+    /// the parser builds them.
     /// </summary>
     public class FilterTests
     {
@@ -19,6 +20,15 @@ namespace XPlan.Tests
                 new AndFilter(new GreaterEqualFilter(FilterField.Urgency, 3f), new EqualFilter(FilterField.Find, "report")));
 
             Assert.Equal("(state=open OR type<>bug) AND (urgency>=3 AND report)", filter.ToString());
+        }
+
+        [Fact]
+        public void UnclosedParenthesisIsASyntaxError()
+        {
+            var parser = new FilterParser();
+
+            Assert.Equal("Invalid syntax (invalid use of parentheses).", Assert.Throws<FormatException>(() => parser.Parse("(state=open or (type=bug)")).Message);
+            Assert.False(parser.TryParse(") state=open", out Filter filter));
         }
 
         [Fact]
