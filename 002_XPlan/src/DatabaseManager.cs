@@ -691,8 +691,6 @@ namespace XPlan
             SQLiteConnection conn = (SQLiteConnection)Db.Database.Connection;
             bool wasOpen = conn.State == ConnectionState.Open;
 
-            conn.VfsName = "";
-
             if (!wasOpen)
             {
                 conn.Open();

@@ -3,6 +3,7 @@ using System.Data.Entity.Core.Mapping;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Xunit;
 
@@ -25,30 +26,49 @@ namespace XPlan.Tests
             return connection;
         }
 
-        [Fact]
-        public void ShippedPresetNeedsNoUpgrade()
+        class UpgradingManager : DatabaseManager
         {
-            String path = Path.Combine(folder, IOHelper.DefaultDatabaseName);
-            File.Copy(Path.Combine(AppContext.BaseDirectory, IOHelper.PresetDatabaseName), path);
-
-            using (SQLiteConnection connection = Open(path))
+            public void Upgrade(String path)
             {
-                foreach (String column in new[] { "ColumnGrouping", "RowGrouping", "QuickFilter" })
-                    Assert.True(DataHelper.HasColumn("Views", column, connection), column);
-                foreach (String column in new[] { "Importance", "Need", "Urgency", "EffortMin", "EffortMax", "ChildrenEffortMin", "ChildrenEffortMax" })
-                    Assert.True(DataHelper.IsColumnInteger("WorkItems", column, connection), column);
+                Db = new DatabaseContext(new SQLiteConnectionStringBuilder { DataSource = path }.ToString());
+                Upgrade();
+                Db.Dispose();
             }
         }
 
         [Fact]
-        public void OldRealColumnIsNotInteger()
+        public void UpgradeLeavesThePresetAndConvertsAnOldFile()
         {
-            using (SQLiteConnection connection = Open(Path.Combine(folder, "old.db")))
+            String preset = Path.Combine(folder, "preset.db");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, IOHelper.PresetDatabaseName), preset);
+            String old = Path.Combine(folder, "old.db");
+            using (SQLiteConnection connection = Open(old))
             {
-                new SQLiteCommand("CREATE TABLE WorkItems (Id INTEGER PRIMARY KEY, Importance REAL NULL, Need INTEGER NULL)", connection).ExecuteNonQuery();
+                new SQLiteCommand("CREATE TABLE Views (Id INTEGER PRIMARY KEY, Name TEXT(64) NOT NULL, Filter TEXT(1024) NULL)", connection).ExecuteNonQuery();
+                new SQLiteCommand("CREATE TABLE WorkItems (Id INTEGER PRIMARY KEY, Importance REAL NULL, Need REAL NULL, Urgency REAL NULL, "
+                    + "EffortMin REAL NULL, EffortMax REAL NULL, ChildrenEffortMin REAL NULL, ChildrenEffortMax REAL NULL)", connection).ExecuteNonQuery();
+                new SQLiteCommand("INSERT INTO WorkItems VALUES (1, 0.75, 2, 3.5, 1.5, 2, 0.5, NULL)", connection).ExecuteNonQuery();
+            }
 
-                Assert.False(DataHelper.IsColumnInteger("WorkItems", "Importance", connection));
-                Assert.True(DataHelper.IsColumnInteger("WorkItems", "Need", connection));
+            new UpgradingManager().Upgrade(preset);
+            new UpgradingManager().Upgrade(old);
+
+            foreach (String path in new[] { preset, old })
+                using (SQLiteConnection connection = Open(path))
+                {
+                    foreach (String column in new[] { "ColumnGrouping", "RowGrouping", "QuickFilter" })
+                        Assert.True(DataHelper.HasColumn("Views", column, connection), column);
+                    foreach (String column in new[] { "Importance", "Need", "Urgency", "EffortMin", "EffortMax", "ChildrenEffortMin", "ChildrenEffortMax" })
+                        Assert.True(DataHelper.IsColumnInteger("WorkItems", column, connection), column);
+                    Assert.Equal(path == old, DataHelper.HasColumn("WorkItems", "Old_Importance", connection));
+                }
+            using (SQLiteConnection connection = Open(old))
+            {
+                var reader = new SQLiteCommand("SELECT Importance, Need, Urgency, EffortMin, EffortMax, ChildrenEffortMin, ChildrenEffortMax FROM WorkItems", connection).ExecuteReader();
+                Assert.True(reader.Read());
+                Assert.Equal(new Object[] { 7L, 20L, 35L, 720L, 960L, 240L, DBNull.Value },
+                    new[] { 0, 1, 2, 3, 4, 5, 6 }.Select(i => reader.GetValue(i)).ToArray());
+                reader.Close();
             }
         }
 
