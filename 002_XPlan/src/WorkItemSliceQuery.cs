@@ -191,9 +191,9 @@ namespace XPlan {
 					if (columnIndex == 0) {
 						// do not display empty rows
 						if (rowKey == null) {
-							if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.ImportanceTicks == null).Select(tt => tt.Id).Count() == 0)
+							if (Main.Db.WorkItems.Where(tt => tt.ImportanceTicks == null).Select(tt => tt.Id).Count() == 0)
 								rowIndexesToSkip.Add(rowIndex);
-						} else if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.ImportanceTicks != null && tt.ImportanceTicks.Value >= (int) rowKey * 10 && tt.ImportanceTicks.Value < ((int) rowKey + 1) * 10).Select(tt => tt.Id).Count() == 0)
+						} else if (Main.Db.WorkItems.Where(tt => tt.ImportanceTicks != null && tt.ImportanceTicks.Value >= (int) rowKey * 10 && tt.ImportanceTicks.Value < ((int) rowKey + 1) * 10).Select(tt => tt.Id).Count() == 0)
 							rowIndexesToSkip.Add(rowIndex);
 					}
 
@@ -209,9 +209,9 @@ namespace XPlan {
 					if (columnIndex == 0) {
 						// do not display empty rows
 						if (rowKey == null) {
-							if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.UrgencyTicks == null).Select(tt => tt.Id).Count() == 0)
+							if (Main.Db.WorkItems.Where(tt => tt.UrgencyTicks == null).Select(tt => tt.Id).Count() == 0)
 								rowIndexesToSkip.Add(rowIndex);
-						} else if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.UrgencyTicks != null && tt.UrgencyTicks.Value >= (int) rowKey * 10 && tt.UrgencyTicks.Value < ((int) rowKey + 1) * 10).Select(tt => tt.Id).Count() == 0)
+						} else if (Main.Db.WorkItems.Where(tt => tt.UrgencyTicks != null && tt.UrgencyTicks.Value >= (int) rowKey * 10 && tt.UrgencyTicks.Value < ((int) rowKey + 1) * 10).Select(tt => tt.Id).Count() == 0)
 							rowIndexesToSkip.Add(rowIndex);
 					}
 
@@ -227,9 +227,9 @@ namespace XPlan {
 					if (columnIndex == 0) {
 						// do not display empty rows
 						if (rowKey == null) {
-							if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.NeedTicks == null).Select(tt => tt.Id).Count() == 0)
+							if (Main.Db.WorkItems.Where(tt => tt.NeedTicks == null).Select(tt => tt.Id).Count() == 0)
 								rowIndexesToSkip.Add(rowIndex);
-						} else if (Main.Db.WorkItems.Where(tt => tt.StateId == stateId && tt.NeedTicks != null && tt.NeedTicks.Value >= (int) rowKey * 10 && tt.NeedTicks.Value < ((int) rowKey + 1) * 10).Select(tt => tt.Id).Count() == 0)
+						} else if (Main.Db.WorkItems.Where(tt => tt.NeedTicks != null && tt.NeedTicks.Value >= (int) rowKey * 10 && tt.NeedTicks.Value < ((int) rowKey + 1) * 10).Select(tt => tt.Id).Count() == 0)
 							rowIndexesToSkip.Add(rowIndex);
 					}
 
