@@ -507,7 +507,7 @@ namespace XPlan
 
               if ((RowGrouping == ViewGrouping.Tag) && (card.Slice != null))
               {
-                  par.TagId = (int)card.Slice.RowKey;
+                  par.TagId = (int?)card.Slice.RowKey ?? 0;
               }
 
               NewWorkItem(par);
@@ -588,7 +588,7 @@ namespace XPlan
 
               if ((RowGrouping == ViewGrouping.Tag) && (slice != null))
               {
-                  par.TagId = (int)slice.RowKey;
+                  par.TagId = (int?)slice.RowKey ?? 0;
               }
 
               par.StateId = (int)slice.ColumnKey;
@@ -636,7 +636,7 @@ namespace XPlan
 
               if ((RowGrouping == ViewGrouping.Tag) && (header != null))
               {
-                  par.TagId = (int)header.Key;
+                  par.TagId = (int?)header.Key ?? 0;
               }
 
               NewWorkItem(par);
@@ -734,13 +734,13 @@ namespace XPlan
               {
                 foreach(var s in parent)
                   {
-                     // The leading " AND " (5 characters) is stripped afterwards. Example: parents
-                     // Alpha and Beta give all:title="Alpha" AND title="Beta".
-                     strParent += " AND title=\"" + s + "\"";
+                     // The leading " OR " (4 characters) is stripped afterwards. Example: parents
+                     // Alpha and Beta give all:title="Alpha" OR title="Beta".
+                     strParent += " OR title=\"" + s + "\"";
                   }
-                  if (strParent.Length > 5)
+                  if (strParent.Length > 4)
                   {
-                     strParent = strParent.Remove(0, 5);
+                     strParent = strParent.Remove(0, 4);
                   }
                   this.NewFilter(this, new NewFilterEventArgs(@"all:" + strParent));
 
@@ -770,11 +770,11 @@ namespace XPlan
                   foreach (var s in parent)
                   {
                       // This is built the same way as FilterParent_Click, but with htitle.
-                      strParent += " AND htitle=\"" + s + "\"";
+                      strParent += " OR htitle=\"" + s + "\"";
                   }
-                  if (strParent.Length > 5)
+                  if (strParent.Length > 4)
                   {
-                      strParent = strParent.Remove(0, 5);
+                      strParent = strParent.Remove(0, 4);
                   }
                   this.NewFilter(this, new NewFilterEventArgs(@"all:" + strParent));
 
@@ -1977,7 +1977,7 @@ namespace XPlan
 
               if ((RowGrouping == ViewGrouping.Tag) && (slice != null))
               {
-                  par.TagId = (int)slice.RowKey;
+                  par.TagId = (int?)slice.RowKey ?? 0;
               }
 
               par.StateId = (int)slice.ColumnKey;
