@@ -279,8 +279,9 @@ namespace XPlan
 
         /// <summary>
         /// Builds the quick filter from the unticked boxes only, one "&lt;&gt;" clause each, joined
-        /// with AND. Example: Closed and the state "Done" unticked gives "statetype&lt;&gt;Closed
-        /// AND state&lt;&gt;Done". With everything ticked the result is an empty string.
+        /// with AND; state and type names are quoted. Example: Closed and the state "In progress"
+        /// unticked gives statetype&lt;&gt;Closed AND state&lt;&gt;"In progress". With everything
+        /// ticked the result is an empty string.
         /// </summary>
         private string GetQuickFilterQuery()
         {
@@ -295,12 +296,12 @@ namespace XPlan
             foreach (CheckBox sBox in statePanel.Children)
             {
                 if (!sBox.IsChecked.GetValueOrDefault())
-                    qFilter += " AND state<>" + ((string)sBox.Tag);
+                    qFilter += " AND state<>\"" + ((string)sBox.Tag) + "\"";
             }
             foreach (CheckBox tBox in typePanel.Children)
             {
                 if (!tBox.IsChecked.GetValueOrDefault())
-                    qFilter += " AND type<>" + ((string)tBox.Tag);
+                    qFilter += " AND type<>\"" + ((string)tBox.Tag) + "\"";
             }
             if (!startDateInFutureBox.IsChecked.GetValueOrDefault())
                 qFilter += " AND startdate<>future";
