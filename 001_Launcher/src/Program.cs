@@ -40,7 +40,10 @@ namespace Launcher
                 }.Start();
 
             }
-            catch (Exception) { }
+            catch (Exception exception)
+            {
+                Console.Error.WriteLine(exception.Message);
+            }
         }
     }
 }

@@ -15,7 +15,7 @@ namespace XPlan
 
         public override void ExportToFile(string path)
         {
-            FileStream fs = File.Open(path, FileMode.Create);
+            using FileStream fs = File.Open(path, FileMode.Create);
             // FileMode.Create overwrites any existing file, and Encoding.Unicode writes UTF-16
             // with a byte order mark.
             StreamWriter sw = new StreamWriter(fs, Encoding.Unicode);

@@ -36,8 +36,8 @@ namespace XPlan
         /// </summary>
         public static bool HasColumn(string tableName, string columnName, SQLiteConnection conn)
         {
-            SQLiteCommand command = new SQLiteCommand($"SELECT * FROM {QuoteIdentifier(tableName)} LIMIT 1", conn);
-            SQLiteDataReader reader = command.ExecuteReader();
+            using SQLiteCommand command = new SQLiteCommand($"SELECT * FROM {QuoteIdentifier(tableName)} LIMIT 1", conn);
+            using SQLiteDataReader reader = command.ExecuteReader();
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 if (String.Compare(reader.GetName(i), columnName, ignoreCase: true) == 0)
@@ -51,8 +51,8 @@ namespace XPlan
         /// </summary>
         public static bool IsColumnInteger(string tableName, string columnName, SQLiteConnection conn)
         {
-            SQLiteCommand command = new SQLiteCommand($"SELECT * FROM {QuoteIdentifier(tableName)} LIMIT 1", conn);
-            SQLiteDataReader reader = command.ExecuteReader();
+            using SQLiteCommand command = new SQLiteCommand($"SELECT * FROM {QuoteIdentifier(tableName)} LIMIT 1", conn);
+            using SQLiteDataReader reader = command.ExecuteReader();
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 Type type = reader.GetFieldType(i);

@@ -78,6 +78,7 @@ namespace XPlan {
 			Db.Database.Connection.Close();
 			Db.Dispose();
 			Db = null;
+			open = false;
 
 			// release db file
 			GC.Collect();

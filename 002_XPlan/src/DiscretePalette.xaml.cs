@@ -114,7 +114,7 @@ namespace XPlan
 
         protected void OnChanged()
         {
-            Changed(this, new EventArgs());
+            Changed?.Invoke(this, new EventArgs());
         }
 
     }

@@ -235,7 +235,7 @@ namespace XPlan
 
         private string GetXsltFilePath()
         {
-            return (string)(((ListItem)this.xsltFileBox.SelectedValue).Value ?? string.Empty);
+            return (string)(((ListItem)this.xsltFileBox.SelectedValue)?.Value ?? string.Empty);
         }
 
         private XmlStyleSheetType GetXmlStylesheetType()
@@ -375,7 +375,7 @@ namespace XPlan
                 this.Close();
             } else if (e.Key == Key.Return)
             {
-                this.Export();
+                this.exportButton_Click(this, e);
             }
         }
 

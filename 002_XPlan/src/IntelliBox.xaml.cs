@@ -17,7 +17,7 @@ namespace XPlan
         public IntelliBox()
         {
             InitializeComponent();
-            this.input.KeyUp += Input_KeyUp;
+            this.input.AddHandler(UIElement.KeyUpEvent, new KeyEventHandler(Input_KeyUp), true);
             this.input.PreviewKeyUp += Input_PreviewKeyUp;
             // Items are KeyValuePair entries: the caption is shown, and the key becomes
             // SelectedValue.

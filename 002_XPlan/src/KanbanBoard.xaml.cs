@@ -147,7 +147,7 @@ namespace XPlan
                 itemContextMenu.Items.Add(addNewMenuItem);
             }
 
-            foreach (var type in Main.Db.WorkItemTypes.OrderBy(to => to.Name).OrderBy(to => to.Level))
+            foreach (var type in Main.Db.WorkItemTypes.OrderBy(to => to.Level).ThenBy(to => to.Name))
             {
                 MenuItem childMenuItem = new MenuItem();
                 {
@@ -1293,6 +1293,12 @@ namespace XPlan
               }
 
               // Handled is set on every path so the effect chosen here is the one used.
+              e.Effects = DragDropEffects.None;
+              e.Handled = true;
+          }
+          catch (ArgumentOutOfRangeException)
+          {
+              // Text that is no board drag data is only refused.
               e.Effects = DragDropEffects.None;
               e.Handled = true;
           }

@@ -203,6 +203,7 @@ namespace XPlan
 
         public void Insert(int index, Card card)
         {
+            card.Slice = this;
             this.cardsPanel.Children.Insert(index, card);
             ++this.visibleItemsCount;
             OnCountChanged();

@@ -35,6 +35,10 @@ namespace XPlan {
       return true;
     }
 
+    public override int GetHashCode() {
+      return HashCode.Combine(Value, Description);
+    }
+
     /// <summary>
     /// Shows the description in dropdowns
     /// </summary>

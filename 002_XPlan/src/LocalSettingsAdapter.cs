@@ -265,7 +265,7 @@ namespace XPlan
       }
       else
       {
-        appKey.DeleteValue(key);
+        appKey.DeleteValue(key, false);
       }
 
       appKey.Close();

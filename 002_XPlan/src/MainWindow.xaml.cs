@@ -955,6 +955,7 @@ namespace XPlan
 			{
 				// switch option panel
 				this.leftPanelButton.IsChecked=!this.leftPanelButton.IsChecked;
+				return true;
 			}
 
 			return false;
@@ -1244,10 +1245,10 @@ namespace XPlan
 			form.All=false;
 
 			Filter filter;
-			// The whole text is lowercased before parsing. The "all:" prefix is stripped and kept
-			// in form.All so it can be put back after editing.
-			string search=this.searchBox.Text.Trim().ToLower();
-			if(search.StartsWith("all:"))
+			// The "all:" prefix, in any case, is stripped and kept in form.All so it can be put back
+			// after editing.
+			string search=this.searchBox.Text.Trim();
+			if(search.ToLower().StartsWith("all:"))
 			{
 				search=search.Substring(4);
 				form.All=true;

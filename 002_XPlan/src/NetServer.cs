@@ -188,6 +188,7 @@ namespace XPlan
                 else
                 {
                     NackNetMessage nackMessage1 = new NackNetMessage(command, NackCodes.IncorrectPin);
+                    pairingRequests.Remove(command.SenderId);
                     if (PairingCommit != null)
                     {
                         PairingCommit.BeginInvoke(this,

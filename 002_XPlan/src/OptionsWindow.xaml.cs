@@ -427,7 +427,7 @@ namespace XPlan
             }
             else if (e.Key == Key.Return)
             {
-                this.SaveAndClose();
+                this.saveButton_Click(this, e);
             }
         }
         

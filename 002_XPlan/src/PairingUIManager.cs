@@ -18,6 +18,10 @@ namespace XPlan
         public void Terminate()
         {
             cancelSource.Cancel();
+            // An open pairing window blocks the monitor thread until it closes.
+            PairingWindow window = pairingWindow;
+            if (window != null)
+                window.Dispatcher.BeginInvoke(new Action(window.Close));
             // While loops are not good, but in this case we really have to wait for the thread to terminate. Otherwise when accessing
             // the network interface, exceptions occur.
             while (pairingMonitor.IsAlive)
@@ -34,12 +38,20 @@ namespace XPlan
                 // Polls every 100 ms. Each pass opens a window for only the first pending request.
                 while (!cancelSource.IsCancellationRequested)
                 {
-                    if (netServer.HasPairingRequests)
+                    // A request skipped meanwhile, or a failing window, must not end the monitor.
+                    try
                     {
-                        PairingRequest[] pairingRequests = netServer.PairingRequests;
+                        if (netServer.HasPairingRequests)
+                        {
+                            PairingRequest[] pairingRequests = netServer.PairingRequests;
 
-                        PairingWindow pairingWindow = new PairingWindow();
-                        pairingWindow.Show(netServer, pairingRequests[0]);
+                            pairingWindow = new PairingWindow();
+                            pairingWindow.Show(netServer, pairingRequests[0]);
+                            pairingWindow = null;
+                        }
+                    }
+                    catch (Exception)
+                    {
                     }
 
                     Thread.Sleep(100);
@@ -55,6 +67,7 @@ namespace XPlan
         }
 
         private Thread pairingMonitor;
+        private PairingWindow pairingWindow;
         /// <summary>
         /// Created once per instance, so after Terminate cancels it this instance cannot be started
         /// again. NetManager creates a new one on each Init.

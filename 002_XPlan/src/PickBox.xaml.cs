@@ -171,6 +171,11 @@ namespace XPlan
 			set
 			{
 				itemTemplate = value;
+				// The template takes precedence over DisplayProperty, and WPF refuses both.
+				if (value != null)
+				{
+					list.ClearValue(ItemsControl.DisplayMemberPathProperty);
+				}
 				list.ItemTemplate = value;
 			}
 		}

@@ -100,7 +100,7 @@ namespace XPlan
 
         public static bool IsClientKeyPresent(long clientId)
         {
-            string result = settings.GetValue("ClientKey_" + clientId);
+            string result = settings.GetValue("ClientKey", clientId);
             if (string.IsNullOrEmpty(result))
             {
                 return false;

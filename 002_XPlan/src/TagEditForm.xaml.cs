@@ -35,7 +35,7 @@ protected override void OnKeyUp(KeyEventArgs e) {
       }
 
    if(e.Key==Key.Return) {
-      SaveAndClose();
+      saveButton_Click(this,e);
       return;
       }
    }

@@ -252,8 +252,6 @@ namespace XPlan
             {
                 _item.SetNewId();
 
-                _item.SequenceId = 6;
-
                 Main.Db.WorkItemTypes.Add(_item);
             }
 

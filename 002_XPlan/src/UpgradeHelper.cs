@@ -79,10 +79,12 @@ namespace XPlan
 
             if (ret != null)
             {
-                // Now we add all the changes.
+                // Now we add all the changes of the releases that the filters above let through.
                 foreach (Release release in releases)
                 {
-                    if (release.Version.CompareTo(fromVersion) > 0 &&
+                    if (release.UpgradePriority > UpgradePriority.None && ((filter.Group & release.Access) > 0) &&
+                        (filter.Expiry == null || filter.Expiry >= release.Date) &&
+                        release.Version.CompareTo(fromVersion) > 0 &&
                         ret.Version.CompareTo(release.Version) >= 0 &&
                         release.Changes != null)
                     {

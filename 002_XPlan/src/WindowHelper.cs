@@ -30,7 +30,7 @@ namespace XPlan
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-
+            InitSize(false);
         }
 
         private void Window_SourceInitialized(object sender, EventArgs e)
@@ -69,7 +69,7 @@ namespace XPlan
                 var width = LocalSettings.GetWindowInt(this.windowName, "Width");
                 if (width.HasValue && width.Value > 0)
                 {
-                    // With pre true, a saved width of 500 is applied as 501.
+                    // With pre true, a saved width of 500 is applied as 501; Loaded then applies 500.
                     this.window.Width = width.Value + (pre ? 1 : 0);
                 }
             }

@@ -33,7 +33,7 @@ namespace XPlan
     }
     public static String ProcessorId
     {
-      get { return WmiHelper.GetId("Win32_Processor", "UniqueId"); }
+      get { return WmiHelper.GetId("Win32_Processor", "ProcessorId"); }
     }
     public static String BiosSerialNumber
     {

@@ -322,6 +322,8 @@ namespace XPlan
 			this.relativeDayOfMonth2Box.Items.Add(new ListItem(5, "Friday"));
 			this.relativeDayOfMonth2Box.Items.Add(new ListItem(6, "Saturday"));
 			this.relativeDayOfMonth2Box.Items.Add(new ListItem(7, "Sunday"));
+			this.relativeDayOfMonth1Box.SelectedIndex = 0;
+			this.relativeDayOfMonth2Box.SelectedIndex = 0;
 			// Pattern values are loaded only when a reference date is marked recurrent. Otherwise
 			// the recurrence boxes keep the defaults set by SelectionChanged.
 			if (this.HasRecurrence())
@@ -561,7 +563,7 @@ namespace XPlan
 						&& ((this.parentPick.IsFocused == false)
 						&& (this.tagPick.IsFocused == false)))))
 			{
-				this.SaveAndClose();
+				this.saveButton_Click(this, e);
 			}
 			return;
 		}

@@ -922,7 +922,7 @@ namespace XPlan
         /// </summary>
         /// <param name="t1">The t1.</param>
         /// <param name="t2">The t2.</param>
-        /// <returns>Zero if both args are null or if the priority is equal, -1 if t1 < t2 (or t1 is null), 1 if t1 > t2 (or t2 is null).</returns>
+        /// <returns>Zero if both args are null or if the priority is equal, -1 if t1 > t2 (or t1 is null), 1 if t1 < t2 (or t2 is null).</returns>
         public static int CompareByPriorityDesc(XWorkItem t1, XWorkItem t2)
         {
             // A null item orders before any item.
@@ -936,7 +936,7 @@ namespace XPlan
             // Priority is recomputed on each read and compared as an exact float.
             if (t1.Priority == t2.Priority)
                 return 0;
-            if (t1.Priority < t2.Priority)
+            if (t1.Priority > t2.Priority)
                 return -1;
             return 1;
         }
@@ -1560,9 +1560,9 @@ namespace XPlan
                 {
                     foreach (var parent in ParentLinks)
                     {
-                        // A parent without an external code is passed over together with its own
-                        // ancestors, because the recursion sits inside the null check.
-                        if (parent.Parent.ExternalCode != null && (parent.Parent.ExternalCode.Contains(text, StringComparison.CurrentCultureIgnoreCase) || parent.Parent.IsAncestorExternalCode(text, cache)))
+                        // A parent without an external code is passed over, but its own ancestors
+                        // are still searched.
+                        if ((parent.Parent.ExternalCode != null && parent.Parent.ExternalCode.Contains(text, StringComparison.CurrentCultureIgnoreCase)) || parent.Parent.IsAncestorExternalCode(text, cache))
                         {
                             cache.SetBoolValue("IsAncestorExternalCode_" + text, Id, true);
                             return true;
@@ -1574,7 +1574,7 @@ namespace XPlan
             }
             foreach (var parent in ParentLinks)
             {
-                if (parent.Parent.ExternalCode != null && (parent.Parent.ExternalCode.Contains(text, StringComparison.CurrentCultureIgnoreCase) || parent.Parent.IsAncestorExternalCode(text, cache)))
+                if ((parent.Parent.ExternalCode != null && parent.Parent.ExternalCode.Contains(text, StringComparison.CurrentCultureIgnoreCase)) || parent.Parent.IsAncestorExternalCode(text, cache))
                     return true;
             }
             return false;

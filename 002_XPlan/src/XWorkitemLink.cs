@@ -18,7 +18,7 @@ namespace XPlan
         [NotMapped]
         public WorkItemLinkType Type
         {
-            get => WorkItemLinkType.Hierarchy;
+            get => (WorkItemLinkType)TypeColumn;
             set => TypeColumn = (int)value;
         }
         [ForeignKey("Parent"), Required]

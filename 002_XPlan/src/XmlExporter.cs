@@ -33,7 +33,7 @@ namespace XPlan
             if (db == null)
                 throw new InvalidOperationException("Database not set.");
 
-            System.IO.Stream outputStream = File.Open(path, FileMode.Create);
+            using System.IO.Stream outputStream = File.Open(path, FileMode.Create);
             ExportToStream(outputStream);
             outputStream.Close();
         }
@@ -72,7 +72,7 @@ namespace XPlan
 
             output += indent + "<WorkItem>\n";
             output += this.GetElement("Id", t.Id.ToString()) + "\n";
-            output += this.GetElement("Code", t.Code) + "\n";
+            output += this.GetElement("Code", SafeString(t.Code)) + "\n";
             output += this.GetElement("ExternalCode", SafeString(t.ExternalCode)) + "\n";
             output += this.GetElement("Type", SafeString(t.Type.Name)) + "\n";
             output += this.GetElement("Title", SafeString(t.Title)) + "\n";

@@ -87,7 +87,7 @@ namespace XPlan
         {
             try
             {
-                this.Title = "XPlan";
+                this.HelpTitle = "XPlan";
                 // Goes through Update to load the index page in the same browser, so Back still
                 // returns to the previous page.
                 this.fileName = homeFileName;

@@ -178,10 +178,11 @@ namespace XPlan
                         // specific date
                         filter.Value = dateValueBox.SelectedDate;
                     }
-                    else if (listValueBox.Visibility == Visibility.Visible)
+                    else if (listValueBox.Visibility == Visibility.Visible && textValueBox.Visibility != Visibility.Visible)
                     {
-                        // recurrent, tellus, null, etc.
-                        filter.Value = ((ListItem)listValueBox.SelectedValue).Value;
+                        // recurrent, tellus, null, etc. The "specific time..." entry shows the
+                        // text box, which the time branch below reads.
+                        filter.Value = ((ListItem)listValueBox.SelectedValue)?.Value;
                     }
                     else if (fieldType.Allows(ToOperators((VirtualOperator)op), FilterValueType.Time) == true)
                     {
@@ -760,7 +761,7 @@ namespace XPlan
             try
             {
                 if (operatorBox.Visibility == Visibility.Visible && operatorBox.Items.Count > 0 && operatorBox.SelectedValue != null)
-                    this.prevField = ((FilterFieldType)GetSelectedFieldType()).Field;
+                    this.prevOperator = (VirtualOperator)GetSelectedOperator();
                 // The value editor is rebuilt because the values offered depend on the operator.
                 RefreshValueBox();
                 

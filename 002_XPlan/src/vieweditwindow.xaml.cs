@@ -270,7 +270,7 @@ namespace XPlan
             }
             catch (Exception e)
             {
-                editHelper.OnValidationFailed(nameBox, e.Message);
+                editHelper.OnValidationFailed(filterBox, e.Message);
                 return false;
             }
 

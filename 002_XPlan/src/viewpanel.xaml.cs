@@ -356,12 +356,9 @@ namespace XPlan
                 selectId = (int)((ListBoxItem)viewPanel.SelectedItem).Tag;
             }
 
-            if (viewPanel.Items.Count > 0)
-            {
-                // Detach the handler while the list is cleared and refilled, so listeners are not
-                // told about each step of the rebuild. It is attached again at the end.
-                viewPanel.SelectionChanged -= viewPanel_SelectionChanged;
-            }
+            // Detach the handler while the list is cleared and refilled, so listeners are not told
+            // about each step of the rebuild. It is attached again at the end.
+            viewPanel.SelectionChanged -= viewPanel_SelectionChanged;
 
             viewPanel.Items.Clear();
             // Items are added in name order, and i follows each item's index in viewPanel.Items,
@@ -444,8 +441,8 @@ namespace XPlan
 
         public int GetSelectedId()
         {
-            // Needs a selected item. With none, SelectedItem is null and the cast throws.
-            int vid = (int)((ListBoxItem)viewPanel.SelectedItem).Tag;
+            // With no selected item this is 0, the "no view" value.
+            int vid = viewPanel.SelectedItem == null ? 0 : (int)((ListBoxItem)viewPanel.SelectedItem).Tag;
             return vid;
         }
 

@@ -29,17 +29,21 @@ namespace Launcher.Tests
 
         static Process Start(String fileName, params String[] args)
         {
-            var info = new ProcessStartInfo(fileName) { UseShellExecute = false };
+            var info = new ProcessStartInfo(fileName) { UseShellExecute = false, RedirectStandardError = true };
             foreach (String arg in args)
                 info.ArgumentList.Add(arg);
             return Process.Start(info);
         }
 
-        static void RunLauncher(params String[] args)
+        static String RunLauncher(params String[] args)
         {
             String launch = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "launch.exe" : "launch");
             using (Process process = Start(launch, args))
+            {
+                String errors = process.StandardError.ReadToEnd();
                 Assert.True(process.WaitForExit(30000));
+                return errors;
+            }
         }
 
         static bool Appears(String path)
@@ -98,10 +102,11 @@ namespace Launcher.Tests
         {
             String script = MarkerScript(out String marker);
 
-            RunLauncher("-path:" + script, "-delay:x");
-            RunLauncher("-path:" + script, "-foo");
+            Assert.Contains("Invalid command line parameter (delay)", RunLauncher("-path:" + script, "-delay:x"));
+            Assert.Contains("Invalid command line parameter", RunLauncher("-path:" + script, "-foo"));
 
             Assert.False(Appears(marker));
+            Assert.NotEqual("", RunLauncher("-path:" + Path.Combine(folder, "missing")));
         }
     }
 }

@@ -61,6 +61,8 @@ namespace XPlan.Tests
                     foreach (String column in new[] { "Importance", "Need", "Urgency", "EffortMin", "EffortMax", "ChildrenEffortMin", "ChildrenEffortMax" })
                         Assert.True(DataHelper.IsColumnInteger("WorkItems", column, connection), column);
                     Assert.Equal(path == old, DataHelper.HasColumn("WorkItems", "Old_Importance", connection));
+                    // The checks leave no open statement behind that would lock the tables.
+                    new SQLiteCommand("DROP TABLE Views", connection).ExecuteNonQuery();
                 }
             using (SQLiteConnection connection = Open(old))
             {

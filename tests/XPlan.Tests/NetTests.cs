@@ -63,6 +63,9 @@ namespace XPlan.Tests
 
             Assert.NotEqual("client key", secret);
             Assert.Equal("client key", helper.DecryptToString(secret));
+            // A binary packet as a string keeps every byte of its IV and cipher text.
+            string binary = new CryptoCodec { PacketVersion = CipherPacketTypes.Xpc_1b, SystemKeyIndex = 1 }.EncryptToString("client key");
+            Assert.Equal("client key", helper.DecryptToString(binary));
         }
     }
 }

@@ -148,7 +148,7 @@ namespace XPlan.Cryptography
     public string EncryptToString(string plainText)
     {
       var encryptedData = this.EncryptToByteArray(plainText);
-      return Encoding.ASCII.GetString(encryptedData.ToArray());
+      return Encoding.Latin1.GetString(encryptedData.ToArray());
     }
 
 

@@ -22,7 +22,7 @@ namespace XPlan.Cryptography
     {
       var codec = new CryptoCodec() { CustomKeys = this.customKeys };
 
-      return codec.DecryptToString(Encoding.ASCII.GetBytes(cipherText));
+      return codec.DecryptToString(Encoding.Latin1.GetBytes(cipherText));
     }
 
     public string DecryptToString(byte[] cipherArray)

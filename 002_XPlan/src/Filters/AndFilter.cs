@@ -24,7 +24,7 @@ namespace XPlan.Filters
 
             AndFilter f = (AndFilter)obj;
             // Operand order matters: AND(a, b) is not equal to AND(b, a).
-            return Filter1.Equals(f.Filter1) && Filter2.Equals(f.Filter2);
+            return object.Equals(Filter1, f.Filter1) && object.Equals(Filter2, f.Filter2);
         }
 
         /// <summary>

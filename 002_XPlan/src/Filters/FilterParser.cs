@@ -435,10 +435,11 @@ namespace XPlan.Filters
 		public FilterParser.TokenType ParseFirstToken(string expression, TokenType prevToken, out string readString, out string remainingString)
 		{
 			// This is a character-by-character state machine, and prevToken decides how the first
-			// character is read. After an operator, a digit, '.' or ',' starts a number, a quote
-			// starts a quoted string, and anything else starts a plain string. '<' and '>' count
-			// as operators only right after an identifier, while '=' always does. A character that
-			// ends a token is put back at the front of remainingString.
+			// character is read. After an operator, whitespace is skipped, a digit, '.' or ','
+			// starts a number, a quote starts a quoted string, and anything else starts a plain
+			// string. '<' and '>' count as operators only right after an identifier, while '='
+			// always does. A character that ends a token is put back at the front of
+			// remainingString.
 			char c;
 			TokenType type = TokenType.None;
 			string result = "";
@@ -448,7 +449,7 @@ namespace XPlan.Filters
 				result += c.ToString();
 				remaining = remaining.Substring(1);
 				if(type==TokenType.None) { //no token form has been confirmed yet.
-					if(!char.IsDigit(c) && c!='.' && c!=',' && c!='"' &&
+					if(!char.IsDigit(c) && c!='.' && c!=',' && c!='"' && !char.IsWhiteSpace(c) &&
 						IsOperator(prevToken)) {
 						type = TokenType.ValuePlainString;
 					}
@@ -643,11 +644,11 @@ namespace XPlan.Filters
 					}
 				}
 				else if(type==TokenType.ValueNumber) {
-					// Both ',' and '.' become the decimal separator of the installed UI culture,
-					// so "1,5" and "1.5" read the same. For example, "1,5" becomes "1.5" where
-					// that separator is '.'.
-					result = result.Replace(",", System.Globalization.CultureInfo.InstalledUICulture.NumberFormat.NumberDecimalSeparator);
-					result = result.Replace(".", System.Globalization.CultureInfo.InstalledUICulture.NumberFormat.NumberDecimalSeparator);
+					// Both ',' and '.' become the decimal separator of the current culture, which
+					// float.TryParse reads, so "1,5" and "1.5" read the same. For example, "1,5"
+					// becomes "1.5" where that separator is '.'.
+					result = result.Replace(",", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+					result = result.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
 				}
 				else if(type==TokenType.ValueDate) {
 					DateTime tmp;
@@ -744,12 +745,10 @@ namespace XPlan.Filters
 		
 		private bool NextIsConnector(string expression)
 		{
-			// Only the start of the next word is tested; it is not tokenized here.
-			if(expression.TrimStart().ToLower().StartsWith("and") || 
-				expression.TrimStart().ToLower().StartsWith("or")) {
-				return true;
-			}
-			return false;
+			// The next word is tokenized, so a search word such as "orange" is no connector.
+			string id;
+			string remaining;
+			return FilterParser.IsConnector(this.ParseFirstToken(expression, TokenType.None, out id, out remaining));
 		}
 
 		private bool NextIsEnd(string expression)

@@ -25,7 +25,7 @@ namespace XPlan.Filters
                 return false;
 
             OrFilter filter = (OrFilter)obj;
-            return (this.Filter1.Equals(filter.Filter1) && this.Filter2.Equals(filter.Filter2));
+            return (object.Equals(this.Filter1, filter.Filter1) && object.Equals(this.Filter2, filter.Filter2));
         }
 
         /// <summary>

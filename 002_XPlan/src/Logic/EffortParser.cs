@@ -116,6 +116,10 @@ namespace XPlan.Logic
                         }
 
                     }
+                    else
+                    {
+                        throw new ArgumentException("Invalid effort syntax.");
+                    }
 
                 }
                 else
@@ -175,8 +179,8 @@ namespace XPlan.Logic
         /// <summary>
         /// Reads numbers with units until an operator, which is put back for the caller. Each unit
         /// may appear once and needs a number before it. Parts are summed in days, so "1d 4h 30m"
-        /// is 1 + 4/8 + 30/480 = 1.5625 days, or 750 minutes. A number with no unit counts as days,
-        /// so "2.5" is 1200 minutes.
+        /// is 1 + 4/8 + 30/480 = 1.5625 days, or 750 minutes. A number with no unit counts as days
+        /// when it stands alone, so "2.5" is 1200 minutes.
         /// </summary>
         private Effort ParseValueInRange()
         {
@@ -192,6 +196,10 @@ namespace XPlan.Logic
 
                 if (tokenType == TokenType.Value)
                 {
+                    if (!string.IsNullOrEmpty(valToken))
+                    {
+                        throw new ArgumentException("Invalid effort syntax.");
+                    }
                     // The separator is adapted before float.Parse, which reads the current
                     // culture.
                     valToken = Common.Common.ToCurrentDecimalSeparator(token);
@@ -240,7 +248,7 @@ namespace XPlan.Logic
                     {
                         throw new ArgumentException("Invalid effort syntax.");
                     }
-
+                    valToken = "";
 
                 }
                 else
@@ -256,6 +264,11 @@ namespace XPlan.Logic
                 }
             }
 
+            if ((days != null || hours != null || minutes != null) && !string.IsNullOrEmpty(valToken))
+            {
+                throw new ArgumentException("Invalid effort syntax.");
+            }
+            else
             if (days != null || hours != null || minutes != null)
             {
                 return new Effort((days ?? 0) + (hours ?? 0) / Effort.WorkHoursPerDay + (minutes ?? 0) / (Effort.WorkMinutesPerDay));

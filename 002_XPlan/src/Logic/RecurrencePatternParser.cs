@@ -37,12 +37,12 @@ namespace XPlan.Logic
 
 
         /// <summary>
-        /// Only the prefix is checked, and the comparison is case-sensitive, unlike Parse, which
-        /// upper-cases first. Null or blank gives None; an unknown prefix throws ArgumentException.
+        /// Only the prefix is checked, upper-cased first as Parse does. Null or blank gives None; an
+        /// unknown prefix throws ArgumentException.
         /// </summary>
         public static RecurrenceType GetRecurrenceType(string patternText)
         {
-            string text = (patternText ?? "").Trim().ToString();
+            string text = (patternText ?? "").Trim().ToUpper();
 
             if (string.IsNullOrEmpty(text))
             {

@@ -249,7 +249,7 @@ namespace Framework.Config
                 subFolder.Close();
             }
             else
-                child.DeleteValue(key);
+                child.DeleteValue(key, false);
 
             child.Close();
             parent.Close();

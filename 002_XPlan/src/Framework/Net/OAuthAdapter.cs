@@ -43,11 +43,12 @@ namespace Framework.Net
             parameters.Add("oauth_callback", Uri.EscapeDataString(this.Callback));
             parameters.Add("oauth_consumer_key", Uri.EscapeDataString(this.ConsumerKey));
             parameters.Add("oauth_nonce", Uri.EscapeDataString(OAuthAdapter.GenerateNonce(timeStamp)));
+            // The signature base lists the parameters sorted by name.
+            parameters.Add("oauth_signature_method", Uri.EscapeDataString(this.SignatureMethod));
             parameters.Add("oauth_timestamp", Uri.EscapeDataString(timeStamp));
             parameters.Add("oauth_version", Uri.EscapeDataString(this.Version));
-            parameters.Add("oauth_signature_method", Uri.EscapeDataString(this.SignatureMethod));
 
-            string signatureBase = request.Method.ToUpper() + "&" + Uri.EscapeDataString(url.ToLower()) + "&" + parameters.ToString("&", "=");
+            string signatureBase = request.Method.ToUpper() + "&" + Uri.EscapeDataString(url.ToLower()) + "&" + Uri.EscapeDataString(parameters.ToString("&", "="));
 
             ASCIIEncoding encoding = new ASCIIEncoding();
 
