@@ -138,7 +138,7 @@ namespace XPlan
             }
             else if (e.Key == Key.Return)
             {
-                SaveAndClose();
+                saveButton_Click(this, e);
             }
         }
 
