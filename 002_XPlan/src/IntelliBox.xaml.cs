@@ -56,7 +56,7 @@ namespace XPlan
             }else
             if (e.Key == Key.Return)
             {
-                Selected(this, new EventArgs());
+                Selected?.Invoke(this, new EventArgs());
                 return;
             }
             // Up, PageUp and PageDown leave the list and text as they are, so moving through
