@@ -69,7 +69,8 @@ namespace XPlan
                 var width = LocalSettings.GetWindowInt(this.windowName, "Width");
                 if (width.HasValue && width.Value > 0)
                 {
-                    // With pre true, a saved width of 500 is applied as 501; Loaded then applies 500.
+                    // With pre true, a saved width of 500 is applied as 501, and Loaded then
+                    // applies 500.
                     this.window.Width = width.Value + (pre ? 1 : 0);
                 }
             }
