@@ -149,10 +149,10 @@ namespace XPlan {
       System.Text.RegularExpressions.Regex rlabb = new System.Text.RegularExpressions.Regex("[-/]lab", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
       if (rdpp.IsMatch(parameter)) {
-        // 14 is the length of a prefix such as "-databasepath:", so the rest is the path. A bare
-        // prefix throws.
+        // 14 is the length of a prefix such as "-databasepath:", so the rest is the path, made
+        // full so that a bare file name has a folder. A bare prefix throws.
         if (p.Length > 14) {
-          DatabasePath = p.Substring(14);
+          DatabasePath = System.IO.Path.GetFullPath(p.Substring(14));
         }
         else {
           throw new ApplicationException("Invalid 'databasepath' command line parameter.");
