@@ -1575,13 +1575,13 @@ namespace XPlan
                       columnHeaderPanel.Children[columnCount] is KanbanColumnHeader)
                   {
                       columnHeader = (KanbanColumnHeader)columnHeaderPanel.Children[columnCount];
-                      columnHeader.Label = (string)state.Name;
-                      columnHeader.Key = (object)state.Id;
+                      columnHeader.Label = state.Name;
+                      columnHeader.Key = state.Id;
                       columnHeader.Background = state.RgbBrush;
                   }
                   else
                   {
-                      columnHeader = new KanbanColumnHeader((object)state.Id, state.Name, state.RgbBrush);
+                      columnHeader = new KanbanColumnHeader(state.Id, state.Name, state.RgbBrush);
                       columnHeader.ContextMenu = columnHeaderContextMenu;
                       columnHeader.ContextMenuOpening += ColumnHeader_ContextMenuOpening;
 
@@ -1640,11 +1640,11 @@ namespace XPlan
                       AddUniqueIdsTo(uniqueIds, items);
                       // CreateSlice receives the column key as a state id, and every key read by
                       // ReadItems must also be a state id.
-                      CreateSlice((int)j, (int)i, rowKeys[j], columnKeys[i], items);
+                      CreateSlice(j, i, rowKeys[j], columnKeys[i], items);
                   }
 
-                  GetColumnHeader((int)i).Count = GetColumnCount((int)i);
-                  SetColumnWidth((int)i, true);
+                  GetColumnHeader(i).Count = GetColumnCount(i);
+                  SetColumnWidth(i, true);
 
                   #endregion Rows Loop
               }

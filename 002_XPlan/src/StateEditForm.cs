@@ -96,7 +96,7 @@ namespace XPlan
             {
                 // An existing state selects the entry at index TypeId, so TypeId 2 selects
                 // "Progress". New states, with Id 0 or less, start on the placeholder.
-                this.typeBox.SelectedIndex = (int)item.TypeId;
+                this.typeBox.SelectedIndex = item.TypeId;
             }
             else
             {

@@ -644,8 +644,8 @@ namespace XPlan
             // of its type and the next free number in it.
             if (Number <= 0)
             {
-                SequenceId = (int) Db.WorkItemTypes.Find(TypeId).SequenceId;
-                Number = GetNewNumber((int) SequenceId);
+                SequenceId = Db.WorkItemTypes.Find(TypeId).SequenceId;
+                Number = GetNewNumber(SequenceId);
             }
 
             // A recurring item with no occurrence date gets its first one counted from today. The

@@ -244,7 +244,7 @@ namespace XPlan
             FilterField field = this.prevField;
             if (fieldBox.Visibility == Visibility.Visible && fieldBox.Items.Count > 0 && fieldBox.SelectedValue is FilterFieldType)
             {
-                field = ((FilterFieldType)GetSelectedFieldType()).Field;
+                field = GetSelectedFieldType().Field;
             }
 
             FilterFieldType[] types = FilterFieldTypes.GetTypes();
@@ -278,7 +278,7 @@ namespace XPlan
                 op = GetSelectedOperator();
             }
 
-            FilterFieldType fieldType = (FilterFieldType)GetSelectedFieldType();
+            FilterFieldType fieldType = GetSelectedFieldType();
             // The generic search has no operator choice. Equal is remembered so that picking a
             // real field afterwards starts from "=" when that field offers it.
             if (fieldType == null || fieldType is FindFilterFieldType)
@@ -734,14 +734,14 @@ namespace XPlan
             {
                 // Selection is null while RefreshFieldBox clears the list.
                 if (fieldBox.SelectedValue != null)
-                    this.prevField = ((FilterFieldType)GetSelectedFieldType()).Field;
+                    this.prevField = GetSelectedFieldType().Field;
 
                 RefreshOperatorBox();
                 // For other fields, RefreshOperatorBox changes the operator selection, which
                 // raises operatorBox_SelectionChanged and rebuilds the value editor there. The
                 // Find field hides the operator box, so no such event comes and the value
                 // editor is rebuilt here.
-                if ((FilterField)this.prevField == Filters.FilterField.Find)
+                if (this.prevField == Filters.FilterField.Find)
                 {
                     RefreshValueBox();
                 }

@@ -13,7 +13,7 @@ namespace XPlan.Cryptography
       long randomLong;
       while (true)
       {
-        randomLong = (long)(randomNumBytes[0] & 0x7F);
+        randomLong = randomNumBytes[0] & 0x7F;
         for (int i = 1; i < sizeof(long); i++)
         {
           randomLong = (randomLong << 8) | randomNumBytes[i];

@@ -46,7 +46,7 @@ namespace XPlan.Filters
         public override bool Evaluate(IWorkItem t, FieldCache cache = null)
         {
             if (Field == FilterField.Title)
-                return !Common.Common.Contains((string)t.Title, (string)Value, StringComparison.CurrentCultureIgnoreCase);
+                return !Common.Common.Contains(t.Title, (string)Value, StringComparison.CurrentCultureIgnoreCase);
             if (Field == FilterField.HierarchyTitle)
             {
                 // A null value means "no parent", so differing from it means the item has at least
@@ -56,9 +56,9 @@ namespace XPlan.Filters
                 return !t.IsThisOrAncestor((string)Value, cache);
             }
             if (Field == FilterField.HierarchyCode)
-                return !Common.Common.Contains((string)t.Code, (string)Value, StringComparison.CurrentCultureIgnoreCase) && !t.IsAncestorCode((string)Value, cache);
+                return !Common.Common.Contains(t.Code, (string)Value, StringComparison.CurrentCultureIgnoreCase) && !t.IsAncestorCode((string)Value, cache);
             if (Field == FilterField.HierarchyExternalCode)
-                return !Common.Common.Contains((string)t.ExternalCode, (string)Value, StringComparison.CurrentCultureIgnoreCase) && !t.IsAncestorExternalCode((string)Value, cache);
+                return !Common.Common.Contains(t.ExternalCode, (string)Value, StringComparison.CurrentCultureIgnoreCase) && !t.IsAncestorExternalCode((string)Value, cache);
 
             else if (Field == FilterField.Tag)
             {
@@ -75,23 +75,23 @@ namespace XPlan.Filters
                 return Common.Common.IndexOf((int)Value, t.GetTagIds(cache)) < 0;
             }
             else if (Field == FilterField.Type)
-                return !Common.Common.Equals((string)t.TypeName, (string)Value, StringComparison.CurrentCultureIgnoreCase);
+                return !Common.Common.Equals(t.TypeName, (string)Value, StringComparison.CurrentCultureIgnoreCase);
             else if (Field == FilterField.State)
-                return !Common.Common.Equals((string)t.StateName, (string)Value, StringComparison.CurrentCultureIgnoreCase);
+                return !Common.Common.Equals(t.StateName, (string)Value, StringComparison.CurrentCultureIgnoreCase);
             else if (Field == FilterField.StateId)
-                return !((int)t.StateId == (int)Value);
+                return !(t.StateId == (int)Value);
             else if (Field == FilterField.Code)
-                return !Common.Common.Contains((string)t.Code, (string)Value, StringComparison.CurrentCultureIgnoreCase);
+                return !Common.Common.Contains(t.Code, (string)Value, StringComparison.CurrentCultureIgnoreCase);
             else if (Field == FilterField.ExternalCode)
             {
                 // An empty external code counts the same as null, so only a non-empty code differs
                 // from null.
                 if (IsValueNull())
-                    return !String.IsNullOrEmpty((string)t.ExternalCode);
-                return !Common.Common.Contains((string)t.ExternalCode, (string)Value, StringComparison.CurrentCultureIgnoreCase);
+                    return !String.IsNullOrEmpty(t.ExternalCode);
+                return !Common.Common.Contains(t.ExternalCode, (string)Value, StringComparison.CurrentCultureIgnoreCase);
             }
             else if (Field == FilterField.StateType)
-                return !((byte)t.StateTypeId == (byte)WorkItemStateHelper.ParseType((string)Value));
+                return !(t.StateTypeId == (byte)WorkItemStateHelper.ParseType((string)Value));
             else if (Field == FilterField.Priority)
                 return !Common.MathEx.AreEqual((float)t.GetPriority(cache), (float)Value, Filter.PriorityFractionalDigits);
             else if (Field == FilterField.Importance)    // importance

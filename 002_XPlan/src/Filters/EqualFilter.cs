@@ -47,13 +47,13 @@ namespace XPlan.Filters
             // A match in any one of title, code, external code or tag names is enough. Tag names
             // come from the item's TagNames property here, not from the cache.
             if (Field == FilterField.Find)    // all string or string-list (TagNames) fields
-                return Common.Common.Contains((string)t.Title, (string)Value, StringComparison.CurrentCultureIgnoreCase) ||
-                    Common.Common.Contains((string)t.Code, (string)Value, StringComparison.CurrentCultureIgnoreCase) ||
-                    Common.Common.Contains((string)t.ExternalCode, (string)Value, StringComparison.CurrentCultureIgnoreCase) ||
+                return Common.Common.Contains(t.Title, (string)Value, StringComparison.CurrentCultureIgnoreCase) ||
+                    Common.Common.Contains(t.Code, (string)Value, StringComparison.CurrentCultureIgnoreCase) ||
+                    Common.Common.Contains(t.ExternalCode, (string)Value, StringComparison.CurrentCultureIgnoreCase) ||
                     Common.Common.Contains(t.TagNames, (string)Value, StringComparison.CurrentCultureIgnoreCase);
 
             else if (Field == FilterField.Title)
-                return Common.Common.Contains((string)t.Title, (string)Value, StringComparison.CurrentCultureIgnoreCase);
+                return Common.Common.Contains(t.Title, (string)Value, StringComparison.CurrentCultureIgnoreCase);
             else if (Field == FilterField.HierarchyTitle)
             {
                 // A null value matches only items with no parent.
@@ -63,9 +63,9 @@ namespace XPlan.Filters
                 return t.IsThisOrAncestor((string)Value, cache);
             }
             else if (Field == FilterField.HierarchyCode)
-                return Common.Common.Contains((string)t.Code, (string)Value, StringComparison.CurrentCultureIgnoreCase) || t.IsAncestorCode((string)Value, cache);
+                return Common.Common.Contains(t.Code, (string)Value, StringComparison.CurrentCultureIgnoreCase) || t.IsAncestorCode((string)Value, cache);
             else if (Field == FilterField.HierarchyExternalCode)
-                return Common.Common.Contains((string)t.ExternalCode, (string)Value, StringComparison.CurrentCultureIgnoreCase) || t.IsAncestorExternalCode((string)Value, cache);
+                return Common.Common.Contains(t.ExternalCode, (string)Value, StringComparison.CurrentCultureIgnoreCase) || t.IsAncestorExternalCode((string)Value, cache);
 
             else if (Field == FilterField.Tag)
             {
@@ -81,22 +81,22 @@ namespace XPlan.Filters
                 return Common.Common.IndexOf((int)Value, t.GetTagIds(cache)) >= 0;
             }
             else if (Field == FilterField.Type)
-                return Common.Common.Equals((string)t.TypeName, (string)Value, StringComparison.CurrentCultureIgnoreCase);
+                return Common.Common.Equals(t.TypeName, (string)Value, StringComparison.CurrentCultureIgnoreCase);
             else if (Field == FilterField.State)
-                return Common.Common.Equals((string)t.StateName, (string)Value, StringComparison.CurrentCultureIgnoreCase);
+                return Common.Common.Equals(t.StateName, (string)Value, StringComparison.CurrentCultureIgnoreCase);
             else if (Field == FilterField.StateId)
-                return (int)t.StateId == (int)Value;
+                return t.StateId == (int)Value;
             else if (Field == FilterField.Code)
-                return Common.Common.Contains((string)t.Code, (string)Value, StringComparison.CurrentCultureIgnoreCase);
+                return Common.Common.Contains(t.Code, (string)Value, StringComparison.CurrentCultureIgnoreCase);
             else if (Field == FilterField.ExternalCode)
             {
                 // A null value matches an external code that is null or empty.
                 if (IsValueNull())
-                    return String.IsNullOrEmpty((string)t.ExternalCode);
-                return Common.Common.Contains((string)t.ExternalCode, (string)Value, StringComparison.CurrentCultureIgnoreCase);
+                    return String.IsNullOrEmpty(t.ExternalCode);
+                return Common.Common.Contains(t.ExternalCode, (string)Value, StringComparison.CurrentCultureIgnoreCase);
             }
             else if (Field == FilterField.StateType)
-                return (byte)t.StateTypeId == (byte)WorkItemStateHelper.ParseType((string)Value);
+                return t.StateTypeId == (byte)WorkItemStateHelper.ParseType((string)Value);
             else if (Field == FilterField.Priority)
                 return Common.MathEx.AreEqual((float)t.GetPriority(cache), (float)Value, Filter.PriorityFractionalDigits);
             else if (Field == FilterField.Importance)    // importance
