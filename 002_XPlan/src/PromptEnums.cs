@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 namespace XPlan
 {
-    public enum PrompTone 
+    public enum PromptTone 
     { 
         None = 0, 
         Info = 1, 

@@ -46,7 +46,7 @@ namespace XPlan
       var form = new PromptWindow();
       form.Title = "XPlan";
       form.Message = message;
-      form.Tone = PrompTone.Error;
+      form.Tone = PromptTone.Error;
       form.Button1Text = "OK";
       form.CancelButton = 1;
       form.DefaultButton = 1;
@@ -59,7 +59,7 @@ namespace XPlan
       var form = new PromptWindow();
       form.Title = "XPlan";
       form.Message = message;
-      form.Tone = PrompTone.Warning;
+      form.Tone = PromptTone.Warning;
       form.Button1Text = "OK";
       form.CancelButton = 1;
       form.DefaultButton = 1;
@@ -72,7 +72,7 @@ namespace XPlan
       var form = new PromptWindow();
       form.Title = "XPlan";
       form.Message = message;
-      form.Tone = PrompTone.None;
+      form.Tone = PromptTone.None;
       form.Button1Text = "OK";
       form.CancelButton = 1;
       form.DefaultButton = 1;
@@ -85,7 +85,7 @@ namespace XPlan
       var form  = new PromptWindow();
       form.Title = "XPlan";
       form.Message = message;
-      form.Tone = PrompTone.None;
+      form.Tone = PromptTone.None;
       form.Button1Text = "Yes";
       form.Button2Text = "No";
       form.Button3Text = "Cancel";
@@ -101,7 +101,7 @@ namespace XPlan
       PromptWindow form = new PromptWindow();
       form.Title = "XPlan";
       form.Message = message;
-      form.Tone = PrompTone.Warning;
+      form.Tone = PromptTone.Warning;
       form.Button1Text = "Yes";
       form.Button2Text = "No";
       form.Button3Text = "Cancel";

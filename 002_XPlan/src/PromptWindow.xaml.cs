@@ -11,7 +11,7 @@ namespace XPlan
     {
         public string Message;
         public string Details;
-        public PrompTone Tone;
+        public PromptTone Tone;
         public string Button1Text;
         public string Button2Text;
         public string Button3Text;
@@ -53,11 +53,11 @@ namespace XPlan
                 detailsBox.Visibility = Visibility.Collapsed;
             else detailsBox.Text = Details;
 
-            infoIcon.Visibility = Tone == PrompTone.Info ? Visibility.Visible : Visibility.Collapsed;
-            errorIcon.Visibility = Tone == PrompTone.Error ? Visibility.Visible : Visibility.Collapsed;
-            warningIcon.Visibility = Tone == PrompTone.Warning ? Visibility.Visible : Visibility.Collapsed;
-            questionIcon.Visibility = Tone == PrompTone.Question ? Visibility.Visible : Visibility.Collapsed;
-            finishedIcon.Visibility = Tone == PrompTone.Finished ? Visibility.Visible : Visibility.Collapsed;
+            infoIcon.Visibility = Tone == PromptTone.Info ? Visibility.Visible : Visibility.Collapsed;
+            errorIcon.Visibility = Tone == PromptTone.Error ? Visibility.Visible : Visibility.Collapsed;
+            warningIcon.Visibility = Tone == PromptTone.Warning ? Visibility.Visible : Visibility.Collapsed;
+            questionIcon.Visibility = Tone == PromptTone.Question ? Visibility.Visible : Visibility.Collapsed;
+            finishedIcon.Visibility = Tone == PromptTone.Finished ? Visibility.Visible : Visibility.Collapsed;
 
             if (string.IsNullOrEmpty(this.Button1Text))
                 button1.Visibility = Visibility.Collapsed;

@@ -117,7 +117,7 @@ namespace XPlan
         {
           promptForm.Details = "Cumulative changes from the current version (" + ReleaseVersion.GetAssemblyVersion().ToString() + "):\n\r" + GetChangesDescription(release);
         }
-        promptForm.Tone = PrompTone.Info;
+        promptForm.Tone = PromptTone.Info;
         promptForm.Button1Text = "Skip this version";
         promptForm.Button2Text = "Remind me later";
         promptForm.Button3Text = "Download now";
@@ -236,7 +236,7 @@ namespace XPlan
       var result = new PromptWindow()
       {
         Message = "The downloaded upgrade of XPlan (" + LocalSettings.UpgradeVersion + ") will be installed.",
-        Tone = PrompTone.Info,
+        Tone = PromptTone.Info,
         Button1Text = "Skip this upgrade",
         Button2Text = "Later",
         Button3Text = "Install now",
