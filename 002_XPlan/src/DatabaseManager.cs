@@ -129,12 +129,11 @@ namespace XPlan
             }
 
             // Preload tables
-            var l1 = Db.Settings.ToList();
-            // The lists are not used here. Reading the tables loads their rows into the context
-            // once, at startup.
-            var l2 = Db.Sequences.ToList();
-            var l3 = Db.WorkItemTypes.ToList();
-            var l4 = Db.WorkItemStates.ToList();
+            // Reading the tables loads their rows into the context once, at startup.
+            Db.Settings.ToList();
+            Db.Sequences.ToList();
+            Db.WorkItemTypes.ToList();
+            Db.WorkItemStates.ToList();
 
             // Set only after every step has succeeded; any exception above leaves the manager
             // closed.
