@@ -192,9 +192,9 @@ namespace XPlan
         {            
             // Null is stored as an encrypted empty string. The cache entry is dropped so the next
             // cached read decrypts the new value.
-            string encriptedKey = crypto.EncryptToString(key ?? "");            
+            string encryptedKey = crypto.EncryptToString(key ?? "");            
             clientKeyCache.Remove(clientId);
-            settings.SetValue("ClientKey", encriptedKey, clientId);
+            settings.SetValue("ClientKey", encryptedKey, clientId);
         }
        
         public static void SetClientDeviceName(long clientId, string name)
@@ -263,8 +263,8 @@ namespace XPlan
             }
             set
             {
-                string encriptedKey = crypto.EncryptToString(value ?? "");                
-                settings.SetValue("ServerKey", encriptedKey);
+                string encryptedKey = crypto.EncryptToString(value ?? "");                
+                settings.SetValue("ServerKey", encryptedKey);
             }
         }
 

@@ -69,9 +69,9 @@ namespace XPlan
         LocalSettings.UpgradeStatus = UpgradeStatus.Check;
         LocalSettings.LastUpgradeCheck = DateTime.Now;
         var s = Web.GetString(String.IsNullOrEmpty(App.CommandLineArgs.HistoryUrl) ? UpgradeManager.HistoryUrl : App.CommandLineArgs.HistoryUrl);
-        var rleasesShort = new ReleaseList();
-        rleasesShort.Load(s, ReleaseDataFilter.Header, true);
-        var release = UpgradeHelper.GetUpgrade(rleasesShort, ReleaseVersion.GetAssemblyVersion(), upgradeFilter);
+        var releasesShort = new ReleaseList();
+        releasesShort.Load(s, ReleaseDataFilter.Header, true);
+        var release = UpgradeHelper.GetUpgrade(releasesShort, ReleaseVersion.GetAssemblyVersion(), upgradeFilter);
         if (release == null)
         {
           if (!background)
@@ -103,9 +103,9 @@ namespace XPlan
 
         // Load full infos
         Main.Log.LogStep(LogLevel.Debug, "Loading full upgrade metadata...");
-        var rleases = new ReleaseList();
-        rleases.Load(s, ReleaseDataFilter.All, true);
-        release = UpgradeHelper.GetUpgrade(rleases, ReleaseVersion.GetAssemblyVersion(), upgradeFilter);
+        var releases = new ReleaseList();
+        releases.Load(s, ReleaseDataFilter.All, true);
+        release = UpgradeHelper.GetUpgrade(releases, ReleaseVersion.GetAssemblyVersion(), upgradeFilter);
 
         Main.Log.LogStep(LogLevel.Debug, "Warning user for available upgrade...");
         var promptForm = new PromptWindow();

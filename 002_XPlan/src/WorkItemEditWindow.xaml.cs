@@ -1768,7 +1768,7 @@ namespace XPlan
 			return;
 		}
 		
-		private void endDateteIsRecurrent_Checked(object sender, RoutedEventArgs e)
+		private void endDateIsRecurrent_Checked(object sender, RoutedEventArgs e)
 		{
 			try
 			{

@@ -1009,15 +1009,15 @@ namespace XPlan
             for (var len = s.Length;; len--)
             {
                 var prefix = s.Substring(0, len);
-                IQueryable<XSequence> seqnc;
+                IQueryable<XSequence> sequences;
                 // An empty prefix matches only a sequence whose Prefix is null.
                 if (prefix.Length > 0)
-                    seqnc = Db.Sequences.Where(rec => rec.Prefix.ToLower() == prefix.ToLower());
+                    sequences = Db.Sequences.Where(rec => rec.Prefix.ToLower() == prefix.ToLower());
                 else
-                    seqnc = Db.Sequences.Where(rec => rec.Prefix == null);
+                    sequences = Db.Sequences.Where(rec => rec.Prefix == null);
                 // A prefix shared by several sequences is treated as no match, and the search
                 // moves on to a shorter prefix.
-                if (seqnc.Count() == 1)
+                if (sequences.Count() == 1)
                 {
                     int parseNum;
                     // Once a prefix matches, the search stops. If the rest isn't an integer, the
@@ -1027,7 +1027,7 @@ namespace XPlan
                         number = int.Parse(s.Substring(len, s.Length - len));
                     else
                         throw new ArgumentException("Invalid code.");
-                    sequenceId = seqnc.First().Id;
+                    sequenceId = sequences.First().Id;
                     break;
                 }
                 // The empty prefix is the last attempt. If it fails, the code is rejected.

@@ -577,13 +577,13 @@ namespace XPlan
         {
             for (int n = 0; n < listValueBox.Items.Count; n++)
             {
-                object objerm = ((ListItem)listValueBox.Items[n]).Value;
-                if (objerm is string && value is string && string.Compare((string)objerm, (string)value, StringComparison.CurrentCultureIgnoreCase) == 0)
+                object itemValue = ((ListItem)listValueBox.Items[n]).Value;
+                if (itemValue is string && value is string && string.Compare((string)itemValue, (string)value, StringComparison.CurrentCultureIgnoreCase) == 0)
                 {
                     listValueBox.SelectedIndex = n;
                     break;
                 }
-                else if (objerm is FilterConstValue && value is FilterConstValue && (FilterConstValue)objerm == (FilterConstValue)value)
+                else if (itemValue is FilterConstValue && value is FilterConstValue && (FilterConstValue)itemValue == (FilterConstValue)value)
                 {
                     listValueBox.SelectedIndex = n;
                     break;

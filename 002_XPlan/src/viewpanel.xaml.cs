@@ -15,7 +15,7 @@ namespace XPlan
     /// </summary>
     public partial class ViewPanel : UserControl
     {
-        #region Propeties
+        #region Properties
 
         Filter filter;
         public Filter Filter

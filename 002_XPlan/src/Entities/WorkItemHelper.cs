@@ -142,39 +142,39 @@ namespace XPlan.Entities
         priorityByBindingDate = MathEx.Clip(6 - MathEx.Clip(bindingDateDistance, 0, 1000) / 4, 1, 5);
       }
 
-      float colective = 0;
+      float collective = 0;
       float priority = 0;
       if (effortCoefficient > 0.9)  //some small restriction
       {
         priority += MathEx.Clip(6 - effortCoefficient, 1, 5);   //2. The smaller is the effort the higher is the priority 
-        colective += 1;
+        collective += 1;
       }
 
       if (item.Importance != null)
       {
         priority += (MathEx.Clip(((float)item.Importance), 1, 5) * 3);
-        colective += 3;
+        collective += 3;
       }
       if (item.Need != null)
       {
         priority += (MathEx.Clip(((float)item.Need), 1, 5) * 2);
-        colective += 2;
+        collective += 2;
       }
       if (item.Urgency != null)
       {
         priority += MathEx.Clip(((float)item.Urgency), 1, 5);
-        colective += 1;
+        collective += 1;
       }
 
-      if (colective > 0)
+      if (collective > 0)
       {
         if (item.Importance == null && item.Need == null && item.Urgency == null)
         {
-          priority /= (colective + 1);  // no information is taken
+          priority /= (collective + 1);  // no information is taken
         }
         else
         {
-          priority /= (colective);      // all available information is taken in account
+          priority /= (collective);      // all available information is taken in account
         }
       }
       else

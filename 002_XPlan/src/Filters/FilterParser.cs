@@ -123,7 +123,7 @@ namespace XPlan.Filters
 		/// or (b=2)) c=3" returns "a=1 or (b=2)" with remainder " c=3". Without a leading '(' it
 		/// returns an empty string and the trimmed expression.
 		/// </summary>
-		public string PeelParenthesys(string expression, out string remainder)
+		public string PeelParentheses(string expression, out string remainder)
 		{
 			string expr = expression.Trim();
 			string ret = "";
@@ -184,7 +184,7 @@ namespace XPlan.Filters
 			else if(expression.Trim().StartsWith("(")) {
 				// Peeling the group first means the tokenizer never meets the group's closing
 				// parenthesis. The inner text is parsed as a full expression of its own.
-				id = this.PeelParenthesys(expression, out remainder);
+				id = this.PeelParentheses(expression, out remainder);
 				return this.Parse(id);
 			}
 			FilterFieldType t;

@@ -10,11 +10,11 @@ namespace XPlan.Logic
         /// A null total or a null completed count means no limit. Otherwise the count is open while
         /// completed is below total: 3 of 5 is open, 5 of 5 is not.
         /// </summary>
-        public static bool IsOccurrenceCountOpen(int? totalOccurences, int? completedOccurrences)
+        public static bool IsOccurrenceCountOpen(int? totalOccurrences, int? completedOccurrences)
         {
-            if (totalOccurences == null || completedOccurrences == null)
+            if (totalOccurrences == null || completedOccurrences == null)
                 return true; //Unlimited
-            return completedOccurrences < totalOccurences;
+            return completedOccurrences < totalOccurrences;
         }      
 
     }

@@ -63,12 +63,12 @@ namespace XPlan.Logic
         /// </summary>
         /// <param name="fromDate"></param>
         /// <param name="toDate"></param>
-        /// <param name="totalOccurences"></param>
+        /// <param name="totalOccurrences"></param>
         /// <param name="completedOccurrences"></param>
         /// <returns></returns>
-        public int GetRemainingOccurrences(DateTime fromDate, DateTime? toDate, int? totalOccurences, int? completedOccurrences)
+        public int GetRemainingOccurrences(DateTime fromDate, DateTime? toDate, int? totalOccurrences, int? completedOccurrences)
         {
-            int remainingByOccurences;
+            int remainingByOccurrences;
             int remainingByDate;
             // A null toDate or total means no limit on that side and counts as int.MaxValue; the
             // smaller side is returned.
@@ -95,15 +95,15 @@ namespace XPlan.Logic
             }
             else
                 remainingByDate = int.MaxValue;
-            if (totalOccurences != null)
+            if (totalOccurrences != null)
             {
                 // A null completed count counts as 0: a total of 10 with 4 completed leaves 6. The
                 // result is negative when completed exceeds the total.
-                remainingByOccurences = totalOccurences.Value - completedOccurrences.GetValueOrDefault();
+                remainingByOccurrences = totalOccurrences.Value - completedOccurrences.GetValueOrDefault();
             }
             else
-                remainingByOccurences = int.MaxValue;
-            return Math.Min(remainingByOccurences, remainingByDate);
+                remainingByOccurrences = int.MaxValue;
+            return Math.Min(remainingByOccurrences, remainingByDate);
         }
     }
 }
