@@ -43,11 +43,11 @@ namespace XPlan
             // The click handler ignores releases while this timer runs, so restarting it here
             // blocks removal until it stops.
             noClickTimer.Restart();
-            textBox.PreviewMouseLeftButtonUp += T_PreviewMouseLeftButtonUp;
+            textBox.PreviewMouseLeftButtonUp += TextBox_PreviewMouseLeftButtonUp;
             panel.Children.Add(textBox);
         }
 
-        private void T_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void TextBox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (noClickTimer.IsRunning)
                 return;

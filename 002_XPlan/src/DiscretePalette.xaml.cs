@@ -74,7 +74,7 @@ namespace XPlan
             c.Background = new SolidColorBrush(Color.FromRgb(r, g, b));
             c.ToolTip = "RGB: " + r.ToString() + ", " + g.ToString() + ", " + b.ToString();
             c.Tag = Color.FromRgb(r, g, b);
-            c.PreviewMouseLeftButtonUp += T_MouseLeftButtonUp;
+            c.PreviewMouseLeftButtonUp += ColorBox_PreviewMouseLeftButtonUp;
             p.Children.Add(c);
             colors.Add(Color.FromRgb(r, g, b));
         }
@@ -105,7 +105,7 @@ namespace XPlan
             return false;
         }
 
-        private void T_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void ColorBox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             var p = (TextBox)sender;
             value = (Color)p.Tag;

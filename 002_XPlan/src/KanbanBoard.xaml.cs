@@ -2136,7 +2136,6 @@ namespace XPlan
           d.Owner = UIHelper.GetParentWindow(this);
 
           t = XWorkItem.GetItem(workItemId);
-          int oldState = t.StateId;
 
           d.Bind(t);
           d.ShowDialog();

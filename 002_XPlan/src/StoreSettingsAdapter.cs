@@ -26,7 +26,7 @@ namespace XPlan
         /// </summary>
         public void Load() 
         {
-            var settings = db.Settings.ToList();
+            db.Settings.ToList();
         }
 
         protected DatabaseContext Db
