@@ -79,7 +79,7 @@ namespace XPlan {
 
       // The count is checked before adding, so a new state is allowed while 32 or fewer exist; the
       // list can reach 33.
-      if (Main.Db.WorkItemStates.ToList().Count() > 32) {
+      if (Main.Db.WorkItemStates.ToList().Count() > XWorkItemState.MaxWorkItemStates) {
         Main.Prompt.ShowError("Maximum number of states reached.");
         return;
       }

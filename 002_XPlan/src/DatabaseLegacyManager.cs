@@ -342,7 +342,7 @@ namespace XPlan {
 			to.Sequences.ToList();
 			foreach (var oSequence in from.Sequences) {
 				// NOTE: just in case they changed from editing the DB directly: normal state is 6 exists
-				if (oSequence.Id == 6 && to.Sequences.Find(6) != null)
+				if (oSequence.Id == XSequence.DefaultSequenceId && to.Sequences.Find(XSequence.DefaultSequenceId) != null)
 					continue;
 
 				var newSequence = new XSequence();

@@ -229,7 +229,7 @@ namespace XPlan
                 if (string.IsNullOrEmpty(dbPath))
                 {
                     // No database parameters; implicit default file is used.
-                    LocalSettings.DatabasePath = Path.Combine(IOHelper.GetDataDirectory(false), "Data.db");
+                    LocalSettings.DatabasePath = Path.Combine(IOHelper.GetDataDirectory(false), IOHelper.DefaultDatabaseName);
                     dbPath = LocalSettings.DatabasePath;
                     createNeeded = true;
                     allowCreate = migrationNeeded;
@@ -298,7 +298,7 @@ namespace XPlan
                 itemType.ColorG = 244;
                 itemType.ColorB = 192;
                 // SequenceId 6 matches the sequence created below with the explicit Id 6.
-                itemType.SequenceId = 6;
+                itemType.SequenceId = XSequence.DefaultSequenceId;
                 Db.WorkItemTypes.Add(itemType);
 
                 itemType = new XWorkItemType();
@@ -309,7 +309,7 @@ namespace XPlan
                 itemType.ColorR = 192;
                 itemType.ColorG = 224;
                 itemType.ColorB = 255;
-                itemType.SequenceId = 6;
+                itemType.SequenceId = XSequence.DefaultSequenceId;
                 Db.WorkItemTypes.Add(itemType);
 
                 itemType = new XWorkItemType();
@@ -320,7 +320,7 @@ namespace XPlan
                 itemType.ColorR = 255;
                 itemType.ColorG = 255;
                 itemType.ColorB = 160;
-                itemType.SequenceId = 6;
+                itemType.SequenceId = XSequence.DefaultSequenceId;
                 Db.WorkItemTypes.Add(itemType);
 
                 itemType = new XWorkItemType();
@@ -331,7 +331,7 @@ namespace XPlan
                 itemType.ColorR = 255;
                 itemType.ColorG = 255;
                 itemType.ColorB = 240;
-                itemType.SequenceId = 6;
+                itemType.SequenceId = XSequence.DefaultSequenceId;
                 Db.WorkItemTypes.Add(itemType);
 
                 itemType = new XWorkItemType();
@@ -342,7 +342,7 @@ namespace XPlan
                 itemType.ColorR = 248;
                 itemType.ColorG = 248;
                 itemType.ColorB = 248;
-                itemType.SequenceId = 6;
+                itemType.SequenceId = XSequence.DefaultSequenceId;
                 Db.WorkItemTypes.Add(itemType);
 
                 // Holds the Id of the last type created ("Action"). The sample item uses this
@@ -492,7 +492,7 @@ namespace XPlan
                 XSequence sequence = new XSequence();
                 // The Id is set explicitly rather than through SetNewId, because the types and the
                 // sample item refer to 6.
-                sequence.Id = 6;
+                sequence.Id = XSequence.DefaultSequenceId;
                 sequence.Prefix = "#";
                 sequence.Digits = 1;
                 Db.Sequences.Add(sequence);
@@ -504,7 +504,7 @@ namespace XPlan
             {
                 XWorkItem item = new XWorkItem();
                 item.SetNewId();
-                item.SequenceId = 6;
+                item.SequenceId = XSequence.DefaultSequenceId;
                 item.Number = 1;
                 item.Title = "I'm a sample item. Just delete me and add yours!";
                 item.Description = "You can delete me by the context menu (right click) or by selecting me and pressing CANC.";

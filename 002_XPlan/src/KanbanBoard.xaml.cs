@@ -1329,8 +1329,8 @@ namespace XPlan
 
               // When the store has no setting, 4.5 is used for critical priority and 4 for warning
               // priority.
-              Card.CriticalPriority = StoreSettings.CriticalPriority ?? 4.5f;
-              Card.WarningPriority = StoreSettings.WarningPriority ?? 4f;
+              Card.CriticalPriority = StoreSettings.CriticalPriority ?? StoreSettings.DefaultCriticalPriority;
+              Card.WarningPriority = StoreSettings.WarningPriority ?? StoreSettings.DefaultWarningPriority;
 
               if (ProgressChange != null)
               {
@@ -1532,8 +1532,8 @@ namespace XPlan
 
               System.Diagnostics.Stopwatch watch = new System.Diagnostics.Stopwatch();
 
-              Card.CriticalPriority = StoreSettings.CriticalPriority ?? 4.5f;
-              Card.WarningPriority = StoreSettings.WarningPriority ?? 4f;
+              Card.CriticalPriority = StoreSettings.CriticalPriority ?? StoreSettings.DefaultCriticalPriority;
+              Card.WarningPriority = StoreSettings.WarningPriority ?? StoreSettings.DefaultWarningPriority;
 
               if (ProgressChange != null)
               {

@@ -28,7 +28,7 @@ namespace XPlan {
         public static bool Init() {
             System.Runtime.GCSettings.LatencyMode = System.Runtime.GCLatencyMode.SustainedLowLatency;
 
-            Log = new CustomLogManager(IOHelper.GetLogDirectory(true), "xplan");
+            Log = new CustomLogManager(IOHelper.GetLogDirectory(true), IOHelper.LogFilePrefix);
             Log.Level = App.CommandLineArgs.LogLevel;
             Log.Log(LogType.Info, 101, LogLevel.Standard, "== Initializing XPlan rel. " + ReleaseVersion.GetAssemblyVersion().ToString());
 

@@ -136,10 +136,10 @@ namespace XPlan
             }
 
             // criticalPriorityBox
-            this.criticalPriorityBox.Text = Math.Round(StoreSettings.CriticalPriority ?? 4.5f, 3).ToString();
+            this.criticalPriorityBox.Text = Math.Round(StoreSettings.CriticalPriority ?? StoreSettings.DefaultCriticalPriority, 3).ToString();
             
             // warningPriorityBox
-            this.warningPriorityBox.Text = Math.Round(StoreSettings.WarningPriority ?? 4f, 3).ToString();
+            this.warningPriorityBox.Text = Math.Round(StoreSettings.WarningPriority ?? StoreSettings.DefaultWarningPriority, 3).ToString();
             
             // externalCodeBox
             this.externalCodeBox.Items.Add(new ListItem(OptionalFieldMode.None, "None"));

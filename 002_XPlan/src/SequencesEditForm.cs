@@ -83,7 +83,7 @@ namespace XPlan
             // ToList loads every sequence before counting. With 32 stored the check passes and a
             // 33rd can be added; from 33 on it refuses.
             var count = Main.Db.Sequences.ToList().Count();
-            if (count > 32)
+            if (count > XSequence.MaxSequences)
             {
                 Main.Prompt.ShowError("Maximum number of sequences reached.");
                 return;

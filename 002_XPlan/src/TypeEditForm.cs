@@ -119,7 +119,7 @@ namespace XPlan
                 sequenceBox.Items.Add(new ListItem(c.Id, c.Prefix));
                 // An existing item selects its own sequence. A new item (Id 0) selects the entry
                 // with Id 6 if present, and otherwise stays on the placeholder.
-                if (c.Id == item.SequenceId || (item.Id == 0 && c.Id == 6))
+                if (c.Id == item.SequenceId || (item.Id == 0 && c.Id == XSequence.DefaultSequenceId))
                 {
                     sequenceBox.SelectedIndex = sequenceBox.Items.Count - 1;
                 }
@@ -202,10 +202,10 @@ namespace XPlan
             }
             byte border_thickness_value;
             if (!byte.TryParse(borderThicknessBox.Text, out border_thickness_value)
-                || border_thickness_value < 1
-                || border_thickness_value > 5)
+                || border_thickness_value < Card.MinBorderThickness
+                || border_thickness_value > Card.MaxBorderThickness)
             {
-                editHelper.OnValidationFailed(borderThicknessBox, "Border thickness value must be a " + 1 + "-" + 5 + " integer number.");
+                editHelper.OnValidationFailed(borderThicknessBox, "Border thickness value must be a " + Card.MinBorderThickness + "-" + Card.MaxBorderThickness + " integer number.");
                 return false;
             }
 

@@ -84,7 +84,7 @@ namespace XPlan
             // With 32 types stored the check passes and a 33rd can be added; from 33 on it
             // refuses.
             var count = Main.Db.WorkItemTypes.ToList().Count();
-            if (count > 32)
+            if (count > XWorkItemType.MaxWorkItemTypes)
             {
                 Main.Prompt.ShowError("Maximum number of types reached.");
                 return;

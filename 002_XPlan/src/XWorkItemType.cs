@@ -114,7 +114,7 @@ namespace XPlan
         public static bool OtherThanDefaultSequence()
         {
             // True when any type uses a sequence other than id 6.
-            return (from t in Db.WorkItemTypes where t.SequenceId != 6 select t).Count() > 0;
+            return (from t in Db.WorkItemTypes where t.SequenceId != XSequence.DefaultSequenceId select t).Count() > 0;
         }
 
     }
