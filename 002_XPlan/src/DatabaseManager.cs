@@ -358,7 +358,7 @@ namespace XPlan
                 XWorkItemState state = new XWorkItemState();
                 state.SetNewId();
                 state.Name = "Suspended";
-                state.TypeId = 1;
+                state.TypeId = (byte)WorkItemStateType.Open;
                 state.ColorR = 239;
                 state.ColorG = 239;
                 state.ColorB = 239;
@@ -369,7 +369,7 @@ namespace XPlan
                 state = new XWorkItemState();
                 state.SetNewId();
                 state.Name = "Pending";
-                state.TypeId = 1;
+                state.TypeId = (byte)WorkItemStateType.Open;
                 state.ColorR = 239;
                 state.ColorG = 239;
                 state.ColorB = 239;
@@ -380,7 +380,7 @@ namespace XPlan
                 state = new XWorkItemState();
                 state.SetNewId();
                 state.Name = "Wait";
-                state.TypeId = 2;
+                state.TypeId = (byte)WorkItemStateType.Progress;
                 state.ColorR = 223;
                 state.ColorG = 223;
                 state.ColorB = 223;
@@ -391,7 +391,7 @@ namespace XPlan
                 state = new XWorkItemState();
                 state.SetNewId();
                 state.Name = "Go";
-                state.TypeId = 2;
+                state.TypeId = (byte)WorkItemStateType.Progress;
                 state.ColorR = 223;
                 state.ColorG = 223;
                 state.ColorB = 223;
@@ -402,7 +402,7 @@ namespace XPlan
                 state = new XWorkItemState();
                 state.SetNewId();
                 state.Name = "Progress";
-                state.TypeId = 2;
+                state.TypeId = (byte)WorkItemStateType.Progress;
                 state.ColorR = 223;
                 state.ColorG = 223;
                 state.ColorB = 223;
@@ -415,7 +415,7 @@ namespace XPlan
                 state = new XWorkItemState();
                 state.SetNewId();
                 state.Name = "Closed";
-                state.TypeId = 3;
+                state.TypeId = (byte)WorkItemStateType.Closed;
                 state.ColorR = 239;
                 state.ColorG = 239;
                 state.ColorB = 239;

@@ -1777,7 +1777,7 @@ namespace XPlan
             // Query all children from the database.
             foreach (var child in from c in Db.WorkItems
                                   join l in Db.WorkItemLinks on c.Id equals l.ChildId
-                                  where l.ParentId == Id && l.TypeColumn == 1 && c.State.TypeId != 3
+                                  where l.ParentId == Id && l.TypeColumn == (int)WorkItemLinkType.Hierarchy && c.State.TypeId != (byte)WorkItemStateType.Closed
                                   select c)
             {
                 if (child.EffortMinMinutes != null)
