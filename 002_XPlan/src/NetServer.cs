@@ -222,8 +222,7 @@ namespace XPlan
             if (!StoreSettings.IsClientKeyPresentCache(command.SenderId))
             {
                 NackNetMessage nackMessage = new NackNetMessage(command, NackCodes.PairingMissing);
-                string s = JsonSerializer.Serialize(nackMessage);
-                return s;
+                return JsonSerializer.Serialize(nackMessage);
             }
 
             if (command.CollectionName == "WorkItems")
@@ -231,70 +230,61 @@ namespace XPlan
                 GetCollectionCountReplyNetMessage replyMessage =
                     new GetCollectionCountReplyNetMessage(StoreSettings.InstanceIdCache, command);
                 replyMessage.Count = Main.Db.WorkItems.Count();
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == "WorkItemStates")
             {
                 GetCollectionCountReplyNetMessage replyMessage =
                     new GetCollectionCountReplyNetMessage(StoreSettings.InstanceIdCache, command);
                 replyMessage.Count = Main.Db.WorkItemStates.Count();
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == "WorkItemLinks")
             {
                 GetCollectionCountReplyNetMessage replyMessage =
                     new GetCollectionCountReplyNetMessage(StoreSettings.InstanceIdCache, command);
                 replyMessage.Count = Main.Db.WorkItemLinks.Count();
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == "WorkItemTypes")
             {
                 GetCollectionCountReplyNetMessage replyMessage =
                     new GetCollectionCountReplyNetMessage(StoreSettings.InstanceIdCache, command);
                 replyMessage.Count = Main.Db.WorkItemTypes.Count();
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == "Views")
             {
                 GetCollectionCountReplyNetMessage replyMessage =
                     new GetCollectionCountReplyNetMessage(StoreSettings.InstanceIdCache, command);
                 replyMessage.Count = Main.Db.Views.Count();
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == "Tags")
             {
                 GetCollectionCountReplyNetMessage replyMessage =
                     new GetCollectionCountReplyNetMessage(StoreSettings.InstanceIdCache, command);
                 replyMessage.Count = Main.Db.Tags.Count();
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == "Sequences")
             {
                 GetCollectionCountReplyNetMessage replyMessage =
                     new GetCollectionCountReplyNetMessage(StoreSettings.InstanceIdCache, command);
                 replyMessage.Count = Main.Db.Sequences.Count();
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == "WorkItemTagLinks")
             {
                 GetCollectionCountReplyNetMessage replyMessage =
                     new GetCollectionCountReplyNetMessage(StoreSettings.InstanceIdCache, command);
                 replyMessage.Count = Main.Db.WorkItemTagLinks.Count();
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             else
             {
                 NackNetMessage nackMessage = new NackNetMessage(command, NackCodes.InvalidCollection);
-                string s = JsonSerializer.Serialize(nackMessage);
-                return s;
+                return JsonSerializer.Serialize(nackMessage);
             }
         }
 
@@ -309,8 +299,7 @@ namespace XPlan
             if (!StoreSettings.IsClientKeyPresentCache(command.SenderId))
             {
                 NackNetMessage nackMessage = new NackNetMessage(command, NackCodes.PairingMissing);
-                string s = JsonSerializer.Serialize(nackMessage);
-                return s;
+                return JsonSerializer.Serialize(nackMessage);
             }
 
             if (command.CollectionName == "WorkItems")
@@ -323,8 +312,7 @@ namespace XPlan
                     NetWorkItem netItem = item.ToNetItem();
                     replyMessage.Items.Add(netItem);
                 }
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == "WorkItemStates")
             {
@@ -339,8 +327,7 @@ namespace XPlan
                     netItem.Order = item.Order;
                     replyMessage.Items.Add(netItem);
                 }
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == "Sequences")
             {
@@ -355,8 +342,7 @@ namespace XPlan
                     netItem.digits = row.Digits;
                     replyMessage.Items.Add(netItem);
                 }
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == "Tags")
             {
@@ -371,14 +357,12 @@ namespace XPlan
                     netItem.Highlight = item.Highlight;
                     replyMessage.Items.Add(netItem);
                 }
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             else
             {
                 NackNetMessage nackMessage = new NackNetMessage(command, NackCodes.InvalidCollection);
-                string s = JsonSerializer.Serialize(nackMessage);
-                return s;
+                return JsonSerializer.Serialize(nackMessage);
             }
         }
 
@@ -393,8 +377,7 @@ namespace XPlan
             if (!StoreSettings.IsClientKeyPresentCache(command.SenderId))
             {
                 NackNetMessage nackMessage = new NackNetMessage(command, NackCodes.PairingMissing);
-                string s = JsonSerializer.Serialize(nackMessage);
-                return s;
+                return JsonSerializer.Serialize(nackMessage);
             }
 
             if (command.CollectionName == NetWorkItem.CollectionName)
@@ -420,8 +403,7 @@ namespace XPlan
                     count++;
                 }
 
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == NetWorkItemState.CollectionName)
             {
@@ -451,8 +433,7 @@ namespace XPlan
                 }
 
                 replyMessage.IsLast = query.Count() <= command.MaxCount;
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == NetWorkItemLink.CollectionName)
             {
@@ -482,8 +463,7 @@ namespace XPlan
                 }
 
                 replyMessage.IsLast = query.Count() <= command.MaxCount;
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == NetWorkItemType.CollectionName)
             {
@@ -512,8 +492,7 @@ namespace XPlan
                 }
 
                 replyMessage.IsLast = query.Count() <= command.MaxCount;
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == NetView.CollectionName)
             {
@@ -543,8 +522,7 @@ namespace XPlan
                 }
 
                 replyMessage.IsLast = query.Count() <= command.MaxCount;
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == NetTag.CollectionName)
             {
@@ -573,8 +551,7 @@ namespace XPlan
                 }
 
                 replyMessage.IsLast = query.Count() <= command.MaxCount;
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == NetSequence.CollectionName)
             {
@@ -603,8 +580,7 @@ namespace XPlan
                 }
 
                 replyMessage.IsLast = query.Count() <= command.MaxCount;
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             if (command.CollectionName == NetWorkItemTagLink.CollectionName)
             {
@@ -633,14 +609,12 @@ namespace XPlan
                 }
 
                 replyMessage.IsLast = query.Count() <= command.MaxCount;
-                string s = JsonSerializer.Serialize(replyMessage);
-                return s;
+                return JsonSerializer.Serialize(replyMessage);
             }
             else
             {
                 NackNetMessage nackMessage = new NackNetMessage(command, NackCodes.InvalidCollection);
-                string s = JsonSerializer.Serialize(nackMessage);
-                return s;
+                return JsonSerializer.Serialize(nackMessage);
             }
         }
 

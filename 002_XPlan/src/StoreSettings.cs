@@ -169,8 +169,7 @@ namespace XPlan
         /// </summary>
         public static DateTime? GetRecurrenceGoneActiveDate(int workItemId)
         {
-            DateTime? result = settings.GetDate("RecurrenceGoneActiveDate", workItemId);            
-            return result;
+            return settings.GetDate("RecurrenceGoneActiveDate", workItemId);
         }
 
         public static void SetRecurrenceGoneActiveDate(int workItemId, DateTime date)

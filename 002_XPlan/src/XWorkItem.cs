@@ -1586,9 +1586,9 @@ namespace XPlan
         /// <param name="workItemId">The work item identifier.</param>
         public static bool HasRecurrentAncestors(int workItemId)
         {
-            var parentIds = XWorkItemLink.GetParentItems(workItemId);
+            var parentLinks = XWorkItemLink.GetParentItems(workItemId);
 
-            foreach (var link in parentIds)
+            foreach (var link in parentLinks)
             {
                 var parentId = link.ParentId;
                 // GetItem goes through Find, so ancestors already loaded aren't read again. Each
@@ -1606,9 +1606,9 @@ namespace XPlan
         /// <param name="workItemId">The work item identifier.</param>
         public static bool HasRecurrentChildren(int workItemId)
         {
-            var childIds = XWorkItemLink.GetChildItems(workItemId);
+            var childLinks = XWorkItemLink.GetChildItems(workItemId);
 
-            foreach (var link in childIds)
+            foreach (var link in childLinks)
             {
                 var childId = link.ChildId;
                 if (GetItem(childId).IsRecurrent || HasRecurrentChildren(childId))

@@ -324,8 +324,7 @@ namespace XPlan
                 mi = (MenuItem)mi.Parent;
             }
             ContextMenu cm = (ContextMenu)mi.Parent;
-            ListBoxItem lbi = (ListBoxItem)cm.PlacementTarget;
-            return lbi;
+            return (ListBoxItem)cm.PlacementTarget;
         }
 
         #endregion
