@@ -86,9 +86,9 @@ namespace XPlan
             byte digits_value;
             // byte.TryParse already rejects text such as "-1" or "300". The range check then
             // narrows it to 1–9, so "0" and "10" also fail.
-            if (!byte.TryParse(digitsBox.Text, out digits_value) || digits_value < 1 || digits_value > 9)
+            if (!byte.TryParse(digitsBox.Text, out digits_value) || digits_value < XSequence.MinDigitsCount || digits_value > XSequence.MaxDigitsCount)
             {
-                editHelper.OnValidationFailed(digitsBox, "Digits value must be a " + 1 + "-" + 9 + " integer number.");
+                editHelper.OnValidationFailed(digitsBox, "Digits value must be a " + XSequence.MinDigitsCount + "-" + XSequence.MaxDigitsCount + " integer number.");
                 return false;
             }
 
